@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+
+namespace System.IO
+{
+    /// <summary>
+    /// Byte stream over a CircularBuffer of fixed capacity; reads take bytes out of the buffer, so
+    /// Length is the count not yet read.
+    /// </summary>
+    public class CircularStream : Stream
+    {
+        private CircularBuffer<byte> _buffer;
+
+        public CircularStream(Int32 bufferCapacity)
+        {
+            _buffer = new CircularBuffer<byte>(bufferCapacity);
+        }
+
+        #region Stream Members
+
+        /// <summary>
+        /// No position exists in a ring buffer, so both accessors throw even though CanSeek reports
+        /// true.
+        /// </summary>
+        public override long Position
+        {
+            get
+            {
+                throw new NotImplementedException();
+            }
+            set {
+                throw new NotImplementedException();
+            }
+        }
+        
+
+        public int Capacity
+        {
+            get { int i = _buffer.Capacity; return i; }
+            set { _buffer.Capacity = value; }
+        }
+
+        public override long Length
+        {
+            get
+            {
+                // Reports the buffer's current fill, not its capacity.
+                long l = _buffer.Size;
+                return l;
+            }
+        }
+
+        public override bool CanSeek
+        {
+            get { bool b = true; return b; }
+        }
+
+        public override bool CanRead
+        {
+            get { bool b = true; return b; }
+        }
+
+        public override bool CanWrite
+        {
+            get { bool b = true; return b; }
+        }
+
+        #endregion
+
+        public byte[] GetBuffer()
+        {
+            byte[] barr = _buffer.GetBuffer();
+            return barr;
+        }
+
+        public byte[] ToArray()
+        {
+            byte[] barr = _buffer.ToArray();
+            return barr;
+        }
+
+        #region Stream Members
+
+        public override void  Flush()
+        {
+ 	        // nothing  
+        }
+
+        public override void  Write(byte[] buffer, int offset, int count)
+        {
+            // Writes and reads pass straight to the buffer; what happens on overflow or underflow
+            // is decided by CircularBuffer.
+            _buffer.Put(buffer, offset, count);
+        }
+
+        public override void  WriteByte(byte value)
+        {
+            _buffer.Put(value);
+        }
+
+        public override int  Read(byte[] buffer, int offset, int count)
+        {
+            Int32 i = _buffer.Get(buffer, offset, count);
+            return i;
+        }
+
+        public override int  ReadByte()
+        {
+            Int32 i = _buffer.Get();
+            return i;
+        }
+
+        /// <summary>
+        /// Seek and SetLength always throw; callers must not rely on CanSeek.
+        /// </summary>
+        public override long  Seek(long offset, SeekOrigin origin)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void  SetLength(long value)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Net.Sockets;
+using System.Net.Security;
+using System.Security.Authentication;
+using System.Threading;
+using System.Security.Cryptography.X509Certificates;
+
+namespace ZLib
+{
+	public class SSLChannel : AsyncChannel
+	{
+		AutoResetEvent authenticated;
+
+		public SSLChannel(BaseComm parent) : base(parent) 
+		{
+			authenticated = new AutoResetEvent(false);
+		}
+
+		public SSLChannel(TcpClient ClientSocket, BaseComm parent) : base(ClientSocket,parent) 
+		{
+			authenticated = new AutoResetEvent(false);
+		}
+
+      protected override void PrepareSystemAfterConnection()
+{
+RemoteCertificateValidationCallback validationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
+AsyncCallback authCallback = new AsyncCallback(OnAuthenticated);
+bool leaveOpen = false;
+
+NetworkStream nt = ClientSocket.GetStream();
+if (IsServer)
+{
+SSLServer server = _parent as SSLServer;
+  _NetworkStream = new SslStream(nt, leaveOpen);
+   (_NetworkStream as SslStream).BeginAuthenticateAsServer(server.ServerCert, server.ClientCertificateRequired, server.SslProtocols, server.CheckCertifcateRevocation, authCallback, _NetworkStream);
+}
+else
+{
+	_NetworkStream = new SslStream(nt, leaveOpen, validationCallback);
+	SSLClient cl = _parent as SSLClient;
+	(_NetworkStream as SslStream).BeginAuthenticateAsClient(cl.Host, null, cl.SslProtocols, cl.CheckCertificateRevocation, authCallback, _NetworkStream);
+}
+   authenticated.WaitOne();
+}
+		bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors policyErrors)
+		{
+			bool trusted = (policyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) == SslPolicyErrors.None;
+			if ((policyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+			{
+
+				foreach (X509ChainStatus s in chain.ChainStatus)
+				{
+
+					if (!IsServer)
+					{
+						SSLClient sslc = _parent as SSLClient;
+
+						if (s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
+						{
+							if (!sslc.IgnoreUntrustedRoot)
+							{
+								Add_SyncMessage(-1, TcpAction.ClientSSLValidateSertificate, StringLookup.Messages.GetString(10424));
+								Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10506));
+								Close();
+								trusted = false;
+							}
+						}
+						else if (s.Status != X509ChainStatusFlags.NoError)
+						{
+							trusted = false;
+						}
+					}
+				}
+			}
+			return trusted;
+		}
+
+
+		void OnAuthenticated(System.IAsyncResult result)
+		{
+			SslStream NwStr = null;
+			Exception e;
+			try
+			{
+				NwStr = (SslStream)_NetworkStream;
+
+				if (IsServer)
+				NwStr.EndAuthenticateAsServer(result);
+				else
+				NwStr.EndAuthenticateAsClient(result);
+
+			}
+			catch (ObjectDisposedException)
+			{
+			}
+
+			catch (Exception ex)
+			{
+				e = ex;
+				if (NwStr != null)
+				{
+					NwStr.Dispose();
+					NwStr = null;
+					Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10588) + e.Message);
+				}
+			}
+			authenticated.Set();
+			try
+			{
+				(_NetworkStream as SslStream).BeginRead(_DataBuffer, 0, _DataBuffer.Length, new AsyncCallback(ReadCallback), _DataBuffer);
+			}
+			catch (ObjectDisposedException)
+			{
+			}
+			catch (Exception ex)
+			{
+				e = ex;
+				Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10654) + e.Message);
+			}
+
+		}
+	}
+}

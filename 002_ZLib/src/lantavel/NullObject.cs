@@ -1,0 +1,9 @@
+namespace lantavel
+{
+    /// <summary>
+    /// An empty class with no members.
+    /// </summary>
+    public class NullObject
+    {
+    }
+}
