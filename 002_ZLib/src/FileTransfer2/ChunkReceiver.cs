@@ -42,15 +42,15 @@ class ChunkReceiver
 			{
 				// Starting a new file clears any cancel request left over from an earlier
 				// transfer.
-				_Channel.GetFileTransfer().CancelFileTransfer = false;
+				_Channel.GetFileTransfer().cancelRequested = false;
 			}
 
-			if(_Channel.GetFileTransfer().CancelFileTransfer)
+			if(_Channel.GetFileTransfer().cancelRequested)
 			{
-				_Channel.GetFileTransfer().AbortTransfer();
+				_Channel.GetFileTransfer().AbortPending();
 				// Uses the stream container from the current transfer, so a cancel before any
 				// first chunk has no container to use.
-				_Channel.GetFileTransfer().SetFileTransferProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
+				_Channel.GetFileTransfer().ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
 			    ToltalReceivedPreviousSeeions = 0;
 				try{
 					_StreamContainer.ContentStream.Close();
@@ -67,7 +67,7 @@ class ChunkReceiver
 			if(cont.Abort)
 			{
 				Res.OK = true;
-				_Channel.GetFileTransfer().SetFileTransferProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
+				_Channel.GetFileTransfer().ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
 				ToltalReceivedPreviousSeeions = 0;
 				try{
 					_StreamContainer.ContentStream.Close();

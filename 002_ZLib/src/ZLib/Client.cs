@@ -4,6 +4,7 @@ using RemoteProxying;
 using System.Threading;
 using System.IO;
 using System.Net.Sockets;
+using lantavel;
 
 namespace ZLib
 {
@@ -25,7 +26,7 @@ namespace ZLib
     /// Call ConnectSync() to instantiate this channel
     /// 
     /// </summary>
-    public class Client : BaseComm, RemoteProxying.ISyncRPCSender
+    public class Client : BaseComm, ISyncRPCSender
     {
 
         #region Private properties
@@ -42,12 +43,19 @@ namespace ZLib
         /// </summary>
         /// <param name="host">Host to connect to</param>
         /// <param name="port">TCP port</param>
-        public Client(string host, int port)
+        public Client(string host, int port) : this()
+        {
+            this.host = host;
+            this.port = port;
+        }
+
+        /// <summary>
+        /// Client for the default host and port of the field initialisers.
+        /// </summary>
+        public Client()
         {
             // The reconnect timer is started from the constructor, so every Client ticks once a
             // second for its whole lifetime, even if it never connects.
-            this.host = host;
-            this.port = port;
             reconnectTimer = new TimerWithTry(this);
             reconnectTimer.Period = 1000;
             reconnectTimer._Tick += OnReconnectTimerTick;
@@ -115,7 +123,7 @@ namespace ZLib
         }
         public void SendFile(string filepath)
         {
-            var sc = new RemoteProxying.StreamContainer(filepath);
+            var sc = new StreamContainer(filepath);
             _ClientHandler.SendStream(sc);
         }
 

@@ -102,6 +102,11 @@ namespace ZLib
     }
 
     /// <summary>
+    /// Common type of the file-transfer containers.
+    /// </summary>
+    public interface IChunkItem { }
+
+    /// <summary>
     /// For file transfer, maintains one chunk at a time
     /// </summary>
     [Serializable]

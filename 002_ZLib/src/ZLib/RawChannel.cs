@@ -7,6 +7,7 @@ using System.Data;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using lantavel;
 
 namespace ZLib
 {

@@ -40,7 +40,7 @@ remove
 
 		internal Dictionary<int, Channel> clients = new Dictionary<int, Channel>();
 		
-		internal static Licensing.LicenseMessage license = new Licensing.LicenseMessage(StringLookup.Messages.GetString(10390));
+		internal static LicenseNotice.LicenseMessage license = new LicenseNotice.LicenseMessage(StringLookup.Messages.GetString(10390));
 
 		public Server() : this(1111)
 		{

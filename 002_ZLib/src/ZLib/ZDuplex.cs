@@ -48,7 +48,7 @@ namespace ZLib
   {
     void SendAsync(MessageLevel mc, string mes);
   }
-  public enum MessageLevel { Error, Warning, Info };
+  public enum MessageLevel { Error, Warning, Info, Debug };
   public interface ILog_M
   {
     void PostStaticMessage(MessageLevel mc, string mes);
@@ -78,4 +78,8 @@ namespace ZLib
     ClientSSLValidateSertificate,
     LoginFailed,
   }
+  /// <summary>
+  /// Whether a Client wants its connection: Closed (the default) until a connect is tried.
+  /// </summary>
+  public enum ConnectionState { Closed, Connected }
 }

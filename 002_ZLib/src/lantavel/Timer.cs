@@ -5,6 +5,7 @@
  */
 using System;
 using System.Threading;
+using ZLib;
 
 namespace lantavel
 {
@@ -58,6 +59,11 @@ namespace lantavel
       // Does not wait for the thread to finish, so a Tick already running completes after Stop
       // returns.
       isRunning = false;
+    }
+
+    public void Dispose()
+    {
+      Stop();
     }
 
     private void TimerProc()

@@ -7,6 +7,7 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
+using ZLib;
 
 namespace lantavel
 {

@@ -1,0 +1,29 @@
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+
+namespace ZLib
+{
+    /// <summary>
+    /// Server whose channels are SSLChannels: each accepted client authenticates the server with
+    /// ServerCert before any object is exchanged.
+    /// </summary>
+    public class SSLServer : Server
+    {
+        public SSLServer(int port, X509Certificate serverCert) : base(port)
+        {
+            ServerCert = serverCert;
+            SslProtocols = SslProtocols.Default;
+        }
+
+        public X509Certificate ServerCert { get; set; }
+        public bool ClientCertificateRequired { get; set; }
+        public SslProtocols SslProtocols { get; set; }
+        public bool CheckCertifcateRevocation { get; set; }
+
+        protected override Channel CreateChannel(TcpClient ClientSocket)
+        {
+            return new SSLChannel(ClientSocket, this);
+        }
+    }
+}
