@@ -9,6 +9,8 @@ using System.Runtime.CompilerServices;
 
 namespace lantavel
 {
+    public delegate void SinkDeleg(CustMessContainer m);
+
     public class DelegWrapper
     {
         public SinkDeleg del;

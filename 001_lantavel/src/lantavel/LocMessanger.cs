@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.Drawing.Design;
 using System.Runtime.CompilerServices;
+using ZLib;
 
 namespace lantavel
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 using lantavel;
+using ZLib;
 
 namespace lantavel
 { 

@@ -8,9 +8,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using ZLib;
 
 namespace lantavel
 {
+    public delegate void MessDel(MessContainer m);
+
     public class SafeQueue:IDisposable
     {
         Queue<MessContainer> mDataQue;

@@ -53,6 +53,16 @@ public GZipOutputStream(Stream baseOutputStream) :
             this(baseOutputStream, 4096)
         {
         }
+
+        /// <summary>
+        /// Creates a GzipOutputStream with the given buffer size, deflating with no zlib wrapper
+        /// </summary>
+        /// <param name="baseOutputStream">The stream to write the gzip data to</param>
+        /// <param name="size">Size of the buffer to use</param>
+        public GZipOutputStream(Stream baseOutputStream, int size) :
+            base(baseOutputStream, new Deflater(Deflater.DEFAULT_COMPRESSION, true), size)
+        {
+        }
         #endregion
 
         /// <summary>
@@ -105,7 +115,7 @@ public override void Write(byte[] buffer, int offset, int count)
             }
             // The CRC covers the uncompressed input, as the GZIP footer requires, and is updated
             // before base.Write receives the same bytes.
-            crc.Update(buffer, offset, count);
+            crc.Update(new ArraySegment<byte>(buffer, offset, count));
             base.Write(buffer, offset, count);
         }
 
@@ -145,7 +155,7 @@ public override void Finish()
             base.Finish();
             // TotalIn counts the uncompressed bytes given to the deflater and fills the footer's
             // size field.
-            int totalin = deflater_.TotalIn;
+            int totalin = (int)deflater_.TotalIn;
             // Masking with 0xffffffff and casting to int keeps the 32 CRC bits. The unchecked
             // block below lets the shifts and byte casts drop higher bits without overflow checks.
             int crcValue = ( int )( crc.Value & 0xffffffff );
@@ -212,7 +222,7 @@ private void WriteHeader()
         /// <summary>
         /// CRC-32 value for uncompressed data
         /// </summary>
-        protected ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+        protected ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 
         /// <summary>
         /// Shared by Write, Finish and WriteHeader and never reset, so a stream writes only one
