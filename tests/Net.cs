@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
+using ZLib;
 
 namespace Tests
 {
@@ -33,6 +35,36 @@ namespace Tests
                 Thread.Sleep(20);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Runs an awaitable on the thread pool, away from any WinForms context of the test
+        /// thread, and waits for it at most ms milliseconds.
+        /// </summary>
+        public static T Await<T>(Func<Task<T>> f, int ms = 15000)
+        {
+            var t = Task.Run(f);
+            if (!t.Wait(ms)) throw new TimeoutException();
+            return t.Result;
+        }
+
+        /// <summary>
+        /// A started server on a free loopback port whose DataRx answers "reply:" + the object.
+        /// </summary>
+        public static Server StartServer(out int port)
+        {
+            port = FreePort();
+            var server = new Server(port);
+            server.DataRx += (id, o, rr) => "reply:" + o;
+            server.Start();
+            return server;
+        }
+
+        public static Client Connect(int port)
+        {
+            var client = new Client(Host, port);
+            if (!client.ConnectSync()) throw new Exception("no connection");
+            return client;
         }
     }
 }

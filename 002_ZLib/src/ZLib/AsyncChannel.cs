@@ -107,7 +107,9 @@ namespace ZLib
 
 				while (true)
 				{
-					_RespObjReceivedEvent.WaitOne(SyncTimeout, false);
+					// ответа нет в течение SyncTimeout - возвращаем null
+					if (!_RespObjReceivedEvent.WaitOne(SyncTimeout, false))
+						return null;
 					for (int i = receivedResponses.Count - 1; i > -1; i--)
 					{
 						if (receivedResponses[i]._ObjContainer.ResponseID == oc.RequestID)

@@ -40,6 +40,11 @@ namespace ZLib
         /// </summary>
         internal static Random random = new Random();
 
+        /// <summary>
+        /// Queue of the diagnostic messages from static code (AddStaticDiagMess).
+        /// </summary>
+        private static AsyncMessanger staticMessenger = new AsyncMessanger();
+
         #region Events
 
         private Action<int, TcpAction, string> actionEvent;
@@ -163,8 +168,9 @@ namespace ZLib
         public static void AddStaticDiagMess(int ClientID, MessageLevel ml, string mess)
         {
             // Every caller of the static diagnostic overloads ends up here with the client id set
-            // to -1, so the incoming ClientID value is not passed on.
-            AddStaticDiagMess(-1, ml, mess);
+            // to -1, so the incoming ClientID value is not passed on. Every Server and Client
+            // raises these messages as its DiagnosticEvent.
+            staticMessenger.AddMessage(new MessContainer() { _MessClass = ml, ClientID = -1, Message = mess });
         }
         public static void AddStaticDiagMess(MessageLevel ml, string mess)
         {
@@ -216,6 +222,7 @@ namespace ZLib
             // two queues feed different public events.
             syncMessenger.MessEvent += ForwardAction;
             asyncMessenger.NotEmpty += ForwardDiagnostic;
+            staticMessenger.NotEmpty += ForwardDiagnostic;
         }
 
         private SyncMessangerEx syncMessenger;

@@ -372,12 +372,12 @@ namespace ZLib
 					Add_AsyncMessage(MessageLevel.Error, "Логин к серверу не пройден");
 					Add_SyncMessage(-1, TcpAction.LoginFailed, "Логин к серверу не пройден");
 					KillChannelAfter(2);
-					_ConnectProcessEndedEvent.Set();
 					_ConnectionSuccessfull = false;
+					_ConnectProcessEndedEvent.Set();
 					return true;
 				}
-				_ConnectProcessEndedEvent.Set();
 				_ConnectionSuccessfull = true;
+				_ConnectProcessEndedEvent.Set();
 			}
 			catch (Exception e)
 			{
@@ -688,6 +688,9 @@ namespace ZLib
 			{
 				_FullObj.Enqueue(b);
 			}
+			// один прием может содержать часть объекта или несколько объектов подряд
+			while (true)
+			{
 			if (_FullObj.Count < 4 && !_FullObjReceived)
 			{
 				return;
@@ -701,13 +704,6 @@ namespace ZLib
 				}
 				rxObjSize = BitConverter.ToInt32(all, 0);
 				_FullObjReceived = true;
-			}
-			else
-			{
-				if (rxObjSize < _FullObj.Count)
-				{
-					return;
-				}
 			}
 			if (_FullObj.Count < rxObjSize)
 			{
@@ -730,7 +726,11 @@ namespace ZLib
 			}
 			_RetObj = ret as ObjContainer;
 			ObjectContainerReceived();
-			RxReset();
+			// байты следующего объекта остаются в очереди
+			rxObjSize = 0;
+			memRxObjSize = new MemoryStream();
+			_FullObjReceived = false;
+			}
 		}
 
 		public delegate string LocFileNameGenDelegate(string name);

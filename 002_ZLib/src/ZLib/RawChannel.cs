@@ -148,9 +148,10 @@ namespace ZLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool WaitConnectProcess()
         {
-            // The connected flag is simply whether the server's connect process signalled within
-            // ConnectionTimeout milliseconds; the default is 5000.
-            _ConnectionSuccessfull = _ConnectProcessEndedEvent.WaitOne(_ConnectionTimeout, false);
+            // Waits up to ConnectionTimeout milliseconds (default 5000) for the connect process to
+            // end; the connected flag is what that process decided, or false if it did not end.
+            if (!_ConnectProcessEndedEvent.WaitOne(_ConnectionTimeout, false))
+                _ConnectionSuccessfull = false;
             return _ConnectionSuccessfull;
         }
         /// <summary>
