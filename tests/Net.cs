@@ -60,6 +60,16 @@ namespace Tests
             return server;
         }
 
+        /// <summary>
+        /// Closes the clients, waits until the server has let them go, then stops the server.
+        /// </summary>
+        public static void Shutdown(Server server, params Client[] clients)
+        {
+            foreach (var c in clients) c.Close();
+            WaitFor(() => { try { return server.GetAllClientIDs().Length == 0; } catch (Exception) { return false; } });
+            server.Stop();
+        }
+
         public static Client Connect(int port)
         {
             var client = new Client(Host, port);

@@ -44,8 +44,7 @@ namespace Tests
             }
             finally
             {
-                client.Close();
-                server.Stop();
+                Net.Shutdown(server, client);
             }
         }
 
@@ -77,8 +76,8 @@ namespace Tests
             {
                 BaseComm.RegisterSerializerType(typeof(JBSerializer));
                 BaseSerial.SerializerInstanceCreated -= onCreated;
-                if (client != null) client.Close();
-                server.Stop();
+                if (client != null) Net.Shutdown(server, client);
+                else server.Stop();
             }
         }
     }

@@ -38,8 +38,7 @@ namespace Tests
             }
             finally
             {
-                client.Close();
-                server.Stop();
+                Net.Shutdown(server, client);
             }
             Assert.False(server.Started);
             Assert.Contains(TcpAction.ServerStarted, actions);
@@ -73,8 +72,7 @@ namespace Tests
             }
             finally
             {
-                async.Close();
-                server.Stop();
+                Net.Shutdown(server, async);
             }
         }
 
@@ -103,9 +101,7 @@ namespace Tests
             }
             finally
             {
-                good.Close();
-                bad.Close();
-                server.Stop();
+                Net.Shutdown(server, good, bad);
             }
         }
 
@@ -134,8 +130,7 @@ namespace Tests
             }
             finally
             {
-                client.Close();
-                server.Stop();
+                Net.Shutdown(server, client);
             }
         }
 
@@ -152,8 +147,7 @@ namespace Tests
             }
             finally
             {
-                client.Close();
-                server.Stop();
+                Net.Shutdown(server, client);
             }
         }
 
@@ -174,8 +168,7 @@ namespace Tests
             }
             finally
             {
-                client.Close();
-                server.Stop();
+                Net.Shutdown(server, client);
             }
         }
 
@@ -199,9 +192,7 @@ namespace Tests
             }
             finally
             {
-                a.Close();
-                b.Close();
-                server.Stop();
+                Net.Shutdown(server, a, b);
             }
         }
 

@@ -146,7 +146,7 @@ class ChunkReceiver
 			// Save the current chunk at the file
 				
     		_StreamContainer.ContentStream.Write(cont.FileData,0,cont.Length); 
-			SetTimeCunsumed(ZLib.TransferAction.TX,ZLib.FileTransferStatus.running,progress, _ChunkDescriptor.FileName, ts);
+			SetTimeCunsumed(ZLib.TransferAction.RX,ZLib.FileTransferStatus.running,progress, _ChunkDescriptor.FileName, ts);
 
 			// Special case for the last chunk
 			if((cont.CurrentChunk + 1 == _ChunkDescriptor.TotalChanks)

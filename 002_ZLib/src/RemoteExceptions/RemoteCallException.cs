@@ -2,6 +2,7 @@ using System;
 
 namespace RemoteExceptions
 {
+	[Serializable]
 	internal class RemoteCallException : Exception
 	{
 

@@ -62,6 +62,13 @@ namespace RemoteProxying
 					callException.IsNoResponse = true;
 					throw callException;
 				}
+				if (response.ErrMessage != null)
+				{
+					// сервер не смог выполнить вызов
+					callException = new RemoteExceptions.RemoteCallException(response.ErrMessage);
+					callException.MethodName = methodName;
+					throw callException;
+				}
 				returnValue = response.OutObject;
 				args = response.Args;
 

@@ -527,7 +527,15 @@ namespace ZLib
 				return false;
 			// это RPC - вызов
 			var type = Type.GetType(rpcObj.ClassName, false);
-      var obj = typeResolver.ResolveType(rpcObj.ClassName);
+			object obj = null;
+			try
+			{
+				obj = typeResolver.ResolveType(rpcObj.ClassName);
+			}
+			catch (Exception e)
+			{
+				Add_AsyncMessage(MessageLevel.Error, e.Message);
+			}
 			var retRpcObj = new RpcObject();
 			if (obj == null)
 			{
