@@ -28,7 +28,7 @@ namespace lantavel
 
         /// <summary>
         /// Anything not inside and not above the top is reported below the bottom, including points
-        /// lying exactly on a line.
+        /// lying exactly on the bottom line.
         /// </summary>
         public Position GetPos(DateTime x, double y)
         {
@@ -59,9 +59,9 @@ namespace lantavel
             dif = dif * (1 - AmplitudePercent / 100.0);
             bool isUp = IsAbove(x, y, start, y_top - dif, end, y1_top - dif);
             bool isDown = IsAbove(x, y, start, y_bottom + dif, end, y1_bottom + dif);
-            // Inside means strictly below the top line and on or below the bottom line is
-            // excluded.
-            bool isTunnel = (isUp) && !(isDown);
+            // Inside means not above the top line and strictly above the bottom line, so a point
+            // on the bottom line is excluded.
+            bool isTunnel = !(isUp) && (isDown);
             return isTunnel;
         }
 
@@ -69,7 +69,7 @@ namespace lantavel
         {
             bool isUp = IsAbove(x, y, start, y_top, end, y1_top);
             bool isDown = IsAbove(x, y, start, y_bottom, end, y1_bottom);
-            bool isTunnel = (isUp) && !(isDown);
+            bool isTunnel = !(isUp) && (isDown);
             return isTunnel;
         }
 

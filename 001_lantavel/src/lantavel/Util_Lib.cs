@@ -95,7 +95,7 @@ namespace lantavel
             MA_FilterArray(TradeOpEx.BUY, Data, MaxPointsToProcess, StartIndex, n, out sdc_filtered);
 
 
-            int i2 = Data.Count - StartIndex;
+            int i2 = StartIndex - MaxPointsToProcess;
             foreach (var v in sdc_filtered)
             {
                 v.dt = Data[i2++].dt;
@@ -331,12 +331,13 @@ namespace lantavel
 
 
             Signals = new List<BaseDataContainer>();
-            for (int i = begi; i < end; i++)
+            // TA-Lib fills the outputs from index 0 for bar begi on, and end is their count.
+            for (int i = 0; i < end; i++)
             {
-                double v = (tr_op == TradeOpEx.BUY) ? _data[i].ask : _data[i].bid;
+                double v = (tr_op == TradeOpEx.BUY) ? _data[begi + i].ask : _data[begi + i].bid;
                 // Ask carries the MACD signal line while bid carries the raw price, so callers
                 // must read each field accordingly.
-                BaseDataContainer dc = new BaseDataContainer() { dt = _data[i].dt, ask = macdSignal[i], bid = v };
+                BaseDataContainer dc = new BaseDataContainer() { dt = _data[begi + i].dt, ask = macdSignal[i], bid = v };
                 Signals.Add(dc);
             }
         }
@@ -380,10 +381,10 @@ namespace lantavel
                     }
                     for (int i = 0; i < max_acc_upd_bar_cont; i++)
                     {
-                        double v = (tr_op == TradeOpEx.BUY) ? _data[i].ask : _data[i].bid;
+                        double v = (tr_op == TradeOpEx.BUY) ? _data[start_bar + i].ask : _data[start_bar + i].bid;
                         // Both ask and bid hold the same averaged value, and the tick number is
                         // carried over from the source bar.
-                        BaseDataContainer dc = new BaseDataContainer() { dt = _data[i].dt, ask = Output[i], bid = Output[i], TickNumber = _data[i].TickNumber };
+                        BaseDataContainer dc = new BaseDataContainer() { dt = _data[start_bar + i].dt, ask = Output[i], bid = Output[i], TickNumber = _data[start_bar + i].TickNumber };
                         sdc_filtered.Add(dc);
                     }
                 }
@@ -422,8 +423,8 @@ namespace lantavel
             }
             for (int i = 0; i < max_acc_upd_bar_cont; i++)
             {
-                double v = (tr_op == TradeOpEx.BUY) ? _data[i].ask : _data[i].bid;
-                BaseDataContainer dc = new BaseDataContainer() { dt = _data[i].dt, ask = Output[i], bid = Output[i] };
+                double v = (tr_op == TradeOpEx.BUY) ? _data[start_bar + i].ask : _data[start_bar + i].bid;
+                BaseDataContainer dc = new BaseDataContainer() { dt = _data[start_bar + i].dt, ask = Output[i], bid = Output[i] };
                 sdc_filtered.Add(dc);
 
             }
@@ -456,8 +457,8 @@ namespace lantavel
             }
             for (int i = 0; i < max_acc_upd_bar_cont; i++)
             {
-                double v = (tr_op == TradeOpEx.BUY) ? _data[i].ask : _data[i].bid;
-                BaseDataContainer dc = new BaseDataContainer() { dt = _data[i].dt, ask = Output[i], bid = Output[i] };
+                double v = (tr_op == TradeOpEx.BUY) ? _data[start_bar + i].ask : _data[start_bar + i].bid;
+                BaseDataContainer dc = new BaseDataContainer() { dt = _data[start_bar + i].dt, ask = Output[i], bid = Output[i] };
                 sdc_filtered.Add(dc);
 
             }
@@ -489,8 +490,8 @@ namespace lantavel
             }
             for (int i = 0; i < max_acc_upd_bar_cont; i++)
             {
-                double v = (tr_op == TradeOpEx.BUY) ? _data[i].ask : _data[i].bid;
-                BaseDataContainer dc = new BaseDataContainer() { dt = _data[i].dt, ask = Output[i], bid = Output[i] };
+                double v = (tr_op == TradeOpEx.BUY) ? _data[start_bar + i].ask : _data[start_bar + i].bid;
+                BaseDataContainer dc = new BaseDataContainer() { dt = _data[start_bar + i].dt, ask = Output[i], bid = Output[i] };
                 sdc_filtered.Add(dc);
 
             }
@@ -977,9 +978,9 @@ namespace lantavel
                     continue;
                 }
 
-                // The sign convention is inverted here: a negative delta (price above reference)
-                // is stored as falling, so the extremum types below follow that same naming.
-                new_state = (delta < 0) ? states.faling : states.rising;
+                // delta is reference minus price, so a negative delta (price above reference) is
+                // rising: a fall then a rise is a min, a rise then a fall is a max.
+                new_state = (delta < 0) ? states.rising : states.faling;
 
                 if (l_state == states.none)
                     l_state = new_state;
@@ -1229,7 +1230,7 @@ namespace lantavel
             Point end = new Point(0, 0);
             int indlast = 0;
             ArrayList ar = new ArrayList();
-            for (; ; indlast++)
+            for (; indlast < Data.Count; indlast++)
                 for (int j = 0; j < indlast; j++)
                 {
                     Point p1 = new Point(Data[indlast].dt.Ticks, Data[indlast].ask);
@@ -1248,6 +1249,7 @@ namespace lantavel
                         return dst;
 
                 }
+            return dst;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1274,11 +1276,11 @@ namespace lantavel
             int outNBElement;
             double[] dbl_values = new double[_data.Count];
             TicTacTec.TA.Library.Core.RetCode rt = TicTacTec.TA.Library.Core.Sar(StartIndex, EndIndex, high_prices, low_prices, AccelerationFactor, MaximumAccelerationFactor, out outBegIdx, out outNBElement, dbl_values);
-            // Every bar is overwritten with the output array, which TA-Lib fills from index 0
-            // starting at outBegIdx, so the values are shifted relative to the bars.
-            for (int i = 0; i < _data.Count; i++)
+            // TA-Lib fills the output array from index 0 starting at bar outBegIdx, so each value
+            // goes to that bar and the bars before outBegIdx keep their SarValue.
+            for (int i = 0; i < outNBElement; i++)
             {
-                _data[i].SarValue = dbl_values[i];
+                _data[outBegIdx + i].SarValue = dbl_values[i];
             }
 
             return;
