@@ -69,7 +69,7 @@ namespace PropertyGridEx
                 return m_MethodDelegate(m_sender, null);
             }
              // Without context, provider or instance the base editor returns the value unchanged.
-             return base.EditValue(provider, value);
+             return base.EditValue(context, provider, value);
         }
     }
 }

@@ -29,8 +29,8 @@ namespace lantavel
         readonly int _capacity;
         T[] buffer;
         /// <summary>
-        /// _size is the only source for Count, IsEmpty and IsFull, because _head and _tail are also
-        /// equal both at construction and after the buffer is emptied.
+        /// _size is the only source for Count, IsEmpty and IsFull, because _head is the slot just
+        /// before _tail both when the buffer is empty and when it is full.
         /// </summary>
         int _size;
         int _head;
@@ -51,7 +51,10 @@ public FixedCircularBuffer(int capacity)
             // No check is made on capacity, and a negative value makes the array allocation throw.
             _capacity = capacity;
             buffer = new T[capacity];
-            _tail = _head = 0;
+            // _head is the slot last written, so the first Add, which moves it on first, writes
+            // at _tail.
+            _tail = 0;
+            _head = capacity - 1;
         }
 
         /// <summary>
@@ -170,10 +173,8 @@ public T Get()
             else
                 _tail++;
 
-            // After the last item is taken, _head is moved onto _tail so both indices agree on the
-            // empty state.
-            if(IsEmpty)
-                _head = _tail;
+            // After the last item is taken, _head is the slot just before _tail, so the next Add
+            // writes at _tail again.
 
             return dequeued;
         }
@@ -190,10 +191,11 @@ public T Peek(int index)
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public void Clear()
         {
-            // A fresh array releases every stored reference at once, and resetting all three
-            // counters returns the buffer to its constructed state.
+            // A fresh array releases every stored reference at once, and resetting the indices and
+            // the size returns the buffer to its constructed state.
             buffer = new T[_capacity];
-            _tail = _head = 0;
+            _tail = 0;
+            _head = _capacity - 1;
             _size = 0;
         }
 

@@ -1,0 +1,75 @@
+extern alias lv;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using lv::lantavel;
+using Xunit;
+using MessageLevel = ZLib.MessageLevel;
+
+namespace Tests
+{
+    public class MessagingTests
+    {
+        [Fact]
+        public void MessageReachesEveryOtherMessengerAndThePostOffice()
+        {
+            var a = new LocMessanger("a");
+            var b = new LocMessanger("b");
+            var c = new LocMessanger { Name = "c" };
+            var got = new ConcurrentQueue<string>();
+            a.MessageOut += m => got.Enqueue("a:" + m.Meessage);
+            b.MessageOut += m => got.Enqueue("b:" + m.Meessage + ":" + m.SourceMessanger.Name + ":" + m._MessClass);
+            c.MessageOut += m => got.Enqueue("c:" + m.Meessage);
+            var posted = new ConcurrentQueue<string>();
+            PostOffice.StaticSafeQueue.QueNotEmpyEvent += m => posted.Enqueue(m.Meessage);
+
+            a.SendAsync(MessageLevel.Warning, "hello");
+            PostOffice.PostStaticMessage(MessageLevel.Info, "static");
+            Assert.True(Net.WaitFor(() => got.Count == 2 && posted.Contains("hello") && posted.Contains("static")));
+            Assert.Equal(new[] { "b:hello:a:Warning", "c:hello" }, got.OrderBy(s => s));
+            Assert.Equal("Name: b", b.ToString());
+        }
+
+        [Fact]
+        public void HubChannelsReachTheirSinksSyncAndAsync()
+        {
+            string name = "hub-" + Guid.NewGuid();
+            var got = new ConcurrentQueue<string>();
+            Hub.AddSink(name, new DelegWrapper(m => got.Enqueue("1:" + m)));
+            Hub.Get(name).AddSink(new DelegWrapper(m => got.Enqueue("2:" + m)));
+            Assert.Contains(name, Hub.Names);
+
+            Hub.Get(name).SendSync(new CustMessContainer { Code = 7, Message = "sync" });
+            Assert.True(Net.WaitFor(() => got.Count == 2));
+            Hub.Get(name).SendAsync(8, "async");
+            Assert.True(Net.WaitFor(() => got.Count == 4));
+            Assert.Equal(new[] { "1:async 8", "1:sync 7", "2:async 8", "2:sync 7" }, got.OrderBy(s => s));
+
+            string other = "hub-" + Guid.NewGuid();
+            Hub.Add(other);
+            Assert.Throws<ArgumentException>(() => Hub.Add(other));
+            Assert.Throws<KeyNotFoundException>(() => Hub.Get("no such hub"));
+        }
+
+        [Fact]
+        public void SyncQueueAndSafeQueueDeliverInOrder()
+        {
+            var sync = new global::lantavel.SyncQueue<int>();
+            var fromSync = new List<int>();
+            sync.QueNotEmpyEvent += i => fromSync.Add(i);
+            for (int i = 0; i < 20; i++) Assert.True(sync.SendSync(i));
+            Assert.Equal(Enumerable.Range(0, 20), fromSync);
+            sync.Dispose();
+
+            var safe = new SafeQueue();
+            var fromSafe = new ConcurrentQueue<int>();
+            safe.QueNotEmpyEvent += m => fromSafe.Enqueue(m.MessID);
+            var sent = Enumerable.Range(0, 20).Select(i => new MessContainer()).ToList();
+            sent.ForEach(safe.EnQue);
+            Assert.True(Net.WaitFor(() => fromSafe.Count == 20));
+            Assert.Equal(sent.Select(m => m.MessID), fromSafe);
+            safe.Dispose();
+        }
+    }
+}
