@@ -95,7 +95,7 @@ namespace lantavel
                         {
                             if (mListeners != null)
                             {
-                                mc = mDataQue.Dequeue();
+                                lock (obj_lock) mc = mDataQue.Dequeue();
                                 
                                 mListeners(mc);
                             }

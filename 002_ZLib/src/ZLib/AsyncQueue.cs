@@ -54,11 +54,10 @@ namespace ZLib {
                     // signal arrives.
                     bool f= sig_.WaitOne(1000, false);
                     lock(sync_Evt) {
-                    // The queue is read here under sync_Evt, not the sync lock EnQue holds.
                     while(_Queue.Count>0) {
                         // With no subscriber, items stay queued until a handler is attached.
                         if(QueNotEmpyEvent!=null) {
-                            o=_Queue.Dequeue();
+                            lock(sync) o=_Queue.Dequeue();
                             QueNotEmpyEvent(o);
                         }
                     }//while
