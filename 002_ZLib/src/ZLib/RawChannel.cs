@@ -275,7 +275,7 @@ namespace ZLib
                     Server me = (_parent as Server);
                     // On the server side the channel removes itself from the client list by
                     // _ClientID before the stream and socket close.
-                    me.clients.Remove(_ClientID);
+                    lock (me.clients) me.clients.Remove(_ClientID);
                     Add_SyncMessage(_ClientID, TcpAction.Removed, StringLookup.Messages.UIKKu3Vv8(5816));
                     Add_AsyncMessage(MessageLevel.Info, StringLookup.Messages.UIKKu3Vv8(5848) + me.clients.Count.ToString() + StringLookup.Messages.UIKKu3Vv8(5920));
                 }

@@ -126,7 +126,8 @@ remove
 
 		public Channel[] GetAllClients()
 		{
-			List<Channel> chs = new List<Channel>(clients.Values);
+			List<Channel> chs;
+			lock (clients) chs = new List<Channel>(clients.Values);
 			Channel[] channels = chs.ToArray();
 			return channels;
 		}
@@ -145,7 +146,8 @@ remove
 
 		public int[] GetAllClientIDs()
 		{
-			int[] ids = clients.Values.Select(ch => ch.ClientID).ToArray();
+			int[] ids;
+			lock (clients) ids = clients.Values.Select(ch => ch.ClientID).ToArray();
 			return ids;
 		}
 
@@ -239,6 +241,7 @@ remove
 				{
 					Channel ch = CreateChannel(client);
 
+					lock (clients)
 					if (!clients.ContainsKey(ch.ClientID))
 					{
 						clients.Add(ch.ClientID, ch);
