@@ -24,6 +24,20 @@ namespace Tests
         public int Get() { return 1; }
     }
 
+    public class Thrower : MarshalByRefObject
+    {
+        public int Boom(int n) { throw new Exception("boom " + n); }
+    }
+
+    public interface IGreeter { string Greet(string name); }
+
+    public class Greeter : IGreeter
+    {
+        string greeting;
+        public Greeter(string greeting) { this.greeting = greeting; }
+        public string Greet(string name) { return greeting + name; }
+    }
+
     public class RpcTests
     {
         [Fact]
@@ -46,6 +60,11 @@ namespace Tests
                 Assert.Equal("Int32", fresh.Kind(5));
                 Assert.Equal("String", fresh.Kind("5"));
                 Assert.Equal(before + 1, FreshCalc.Instances);
+
+                // Greeter has no default constructor: only the registered instance can answer.
+                BaseComm.RegisterSingleton(new Greeter("hi "));
+                var greeter = (IGreeter)client.CreateProxy(typeof(IGreeter));
+                Assert.Equal("hi bob", greeter.Greet("bob"));
             }
             finally
             {
@@ -67,6 +86,11 @@ namespace Tests
                 Assert.Equal("RemoteCallException", e.GetType().Name);
                 Assert.Contains(typeof(NoDefaultConstructor).FullName, e.Message);
                 Assert.True((DateTime.Now - start).TotalSeconds < 5);
+
+                var thrower = (Thrower)client.CreateProxy(typeof(Thrower));
+                e = Assert.ThrowsAny<Exception>(() => thrower.Boom(3));
+                Assert.Equal("RemoteCallException", e.GetType().Name);
+                Assert.Equal("boom 3", e.Message);
             }
             finally
             {

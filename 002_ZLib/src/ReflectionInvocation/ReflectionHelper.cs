@@ -66,6 +66,7 @@ namespace ReflectionInvocation
 				}
 				catch(Exception ex)
 				{
+					error = (ex.InnerException ?? ex).Message;
 					BaseComm.AddStaticDiagMess(MessageLevel.Error,
 							StringLookup.Messages.UIKKu3Vv8(8294) +
 							ex.Message);

@@ -56,7 +56,7 @@ namespace TypeResolution2
 					foreach (object singleton in ZLib.BaseComm.singletons)
 					{
 						singletonType = singleton.GetType();
-						if (singletonType.Equals(resolvedType))
+						if (resolvedType.IsAssignableFrom(singletonType))
 						{
 							this.resources[name] = singleton;
 							return singleton;

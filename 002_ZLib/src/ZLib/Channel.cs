@@ -560,6 +560,7 @@ namespace ZLib
       var iRes = ReflectionHelper.InvokeMethod(obj, rpcObj.MethodName, rpcObj.Args, out err);
 			retRpcObj.Args = rpcObj.Args;
 			retRpcObj.OutObject = iRes;
+			retRpcObj.ErrMessage = err;
 			retRpcObj.IsResponse = true;
 			var outContainer = new ObjContainer();
 			outContainer.Obj = retRpcObj;
