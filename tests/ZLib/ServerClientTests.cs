@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using ZLib;
 
@@ -144,6 +145,15 @@ namespace Tests
             {
                 Assert.True(Net.Await(() => client.ConnectASync()));
                 Assert.Equal("reply:question", Net.Await(() => client.SendASync("question")));
+
+                // Concurrent calls share one reply signal; each still gets its own reply.
+                client.GetChannel().SyncTimeout = 2000;
+                for (int round = 0; round < 10; round++)
+                {
+                    var calls = Enumerable.Range(0, 3).Select(i => Task.Run(() => client.SendASync("q" + i))).ToArray();
+                    Assert.True(Task.WaitAll(calls, 15000));
+                    for (int i = 0; i < 3; i++) Assert.Equal("reply:q" + i, calls[i].Result);
+                }
             }
             finally
             {

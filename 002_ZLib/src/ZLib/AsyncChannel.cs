@@ -48,9 +48,13 @@ namespace ZLib
 		{
 			if (_RetObj.WithAsync && _RetObj.IsResponse)
 			{
-				checkForGarbage();
+				// список разделяют поток приема и все ожидающие вызовы SendASync
+				lock (receivedResponses)
+				{
+					checkForGarbage();
 
-				receivedResponses.Add(new ObjContainerHolder(_RetObj));
+					receivedResponses.Add(new ObjContainerHolder(_RetObj));
+				}
 			}
 			base.ObjectContainerReceived();
 		}
@@ -107,18 +111,23 @@ namespace ZLib
 
 				while (true)
 				{
-					// ответа нет в течение SyncTimeout - возвращаем null
-					if (!_RespObjReceivedEvent.WaitOne(SyncTimeout, false))
-						return null;
-					for (int i = receivedResponses.Count - 1; i > -1; i--)
+					// сигнал общий для всех вызовов и мог достаться другому: после ожидания
+					// ответ ищется в списке, и только если его нет по истечении SyncTimeout - null
+					bool signalled = _RespObjReceivedEvent.WaitOne(SyncTimeout, false);
+					lock (receivedResponses)
 					{
-						if (receivedResponses[i]._ObjContainer.ResponseID == oc.RequestID)
+						for (int i = receivedResponses.Count - 1; i > -1; i--)
 						{
-							object ret = receivedResponses[i]._ObjContainer.Obj;
-							receivedResponses.RemoveAt(i);
-							return ret;
+							if (receivedResponses[i]._ObjContainer.ResponseID == oc.RequestID)
+							{
+								object ret = receivedResponses[i]._ObjContainer.Obj;
+								receivedResponses.RemoveAt(i);
+								return ret;
+							}
 						}
 					}
+					if (!signalled)
+						return null;
 				}
 			}
 		);

@@ -57,8 +57,8 @@ namespace ZLib
         public ObjContainer()
         {
             // Each container gets a random RequestID; two requests can collide, since nothing
-            // checks uniqueness.
-            RequestID = rnd.Next();
+            // checks uniqueness. Random is not thread-safe, so concurrent requests take it in turn.
+            lock (rnd) RequestID = rnd.Next();
         }
     }
     
