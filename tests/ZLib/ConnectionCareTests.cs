@@ -77,18 +77,18 @@ namespace Tests
             var client = new Client(Net.Host, port);
             client.AutoReconnect = true;
             client.SecondsBetweenReconnect = 1;
-            client.MaxReconnectAttempts = 0;
+            client.MaxReconnectAttempts = 2;
             int attempts = 0;
             client.ActionEvent += (id, a, t) => { if (a == TcpAction.Reconnecting) Interlocked.Increment(ref attempts); };
             try
             {
                 Assert.True(client.ConnectSync());
                 server.Stop();
-                Assert.True(Net.WaitFor(() => attempts == 1));
+                Assert.True(Net.WaitFor(() => attempts == 2));
                 Thread.Sleep(3000);
                 server.Start();
                 Thread.Sleep(3000);
-                Assert.Equal(1, attempts);
+                Assert.Equal(2, attempts);
                 Assert.False(client.Connected);
             }
             finally

@@ -189,9 +189,8 @@ namespace ZLib
             if (connectionState != ConnectionState.Connected) return;
             var elapsed = DateTime.Now - lastConnectAttempt;
             if (elapsed.TotalSeconds < secondsBetweenReconnect) return;
-            // The check is <= before the increment, so up to maxReconnectAttempts + 1 attempts
-            // run. With the default of 20, that is 21. A value of -1 removes the limit.
-            if (!(reconnectAttempts <= maxReconnectAttempts || maxReconnectAttempts == -1)) return;
+            // At most maxReconnectAttempts attempts run; a value of -1 removes the limit.
+            if (!(reconnectAttempts < maxReconnectAttempts || maxReconnectAttempts == -1)) return;
             reconnectAttempts++;
             AddAsyncMessage(MessageLevel.Warning, StringLookup.Messages.GetString(5058));
             AddSyncMessage(-1, TcpAction.Reconnecting, StringLookup.Messages.GetString(5100));
