@@ -39,8 +39,9 @@ namespace Tests
             Assert.True(DispLine.IsAbove(t50, 16, t0, 10, t100, 20));
             Assert.False(DispLine.IsAbove(t50, 15, t0, 10, t100, 20));
             var line = new DispLine { start = t0, end = t100, CenterLineY = 10, CenterLineY1 = 20 };
-            Assert.True(line.IsAboveCenterLine(t50, 12));
-            Assert.False(line.IsAboveCenterLine(t50, 9));
+            // the center line is at 15 at 50 s
+            Assert.True(line.IsAboveCenterLine(t50, 16));
+            Assert.False(line.IsAboveCenterLine(t50, 14));
 
             // at 50 s the top line is at 115 and the bottom one at 95
             var tunnel = new PriceTunnelObject { start = t0, end = t100, y_top = 110, y1_top = 120, y_bottom = 90, y1_bottom = 100 };
@@ -78,15 +79,18 @@ namespace Tests
         [Fact]
         public void DeviationIsTheFarthestPointAsAPercentOfTheMidPrice()
         {
-            // line from V1[0] = 100 rising 1 a point; lows 1 under the highs, bar 4's low 5 under the line
-            var data = Enumerable.Range(0, 10).Select(i => new ProfitDataTempCont { V1 = i == 9 ? 110 : 100 + i, V2 = i == 4 ? 99 : i == 9 ? 109 : 99 + i }).ToList();
+            // line from V1[0] = 100 to V1[9] = 109, rising 1 a point; lows 1 under the highs,
+            // bar 4's low 5 under the line, bar 7's high 3 over it
+            var data = Enumerable.Range(0, 10).Select(i => new ProfitDataTempCont { V1 = i == 7 ? 110 : 100 + i, V2 = i == 4 ? 99 : 99 + i }).ToList();
             var above = new List<OutDataCont>();
             var below = new List<OutDataCont>();
-            Assert.Equal(5 / 105.0 * 100, new Deviation().CalcDeviation(data, above, below), 9);
-            Assert.Equal(new[] { 9 }, above.Select(p => p.Index));
+            Assert.Equal(5 / 104.5 * 100, new Deviation().CalcDeviation(data, above, below), 9);
+            Assert.Equal(new[] { 7 }, above.Select(p => p.Index));
             Assert.Equal(4, below[0].Index);
             Assert.Equal(9, below.Count);
-            Assert.Equal(5 / 105.0 * 100, new Deviation().CalcDeviation(data), 9);
+            Assert.Equal(5 / 104.5 * 100, new Deviation().CalcDeviation(data), 9);
+            var straight = Enumerable.Range(0, 10).Select(i => new ProfitDataTempCont { V1 = 100 + i, V2 = 100 + i }).ToList();
+            Assert.Equal(0, new Deviation().CalcDeviation(straight), 9);
             Assert.Equal(-1, new Deviation().CalcDeviation(data.Take(9).ToList()));
             Assert.Equal(-1, new Deviation().CalcDeviation(null));
         }
@@ -122,7 +126,7 @@ namespace Tests
             Assert.Null(Time.GePreviousTimeFrame(TimeFrameEx.Ticks));
             Assert.Equal(new[] { 1, 5, 15, 30, 60, 240, 1440 }, ladder.Skip(1).Take(7).Select(tf => (int)Time.ConvertTimeFrameToTimeSpan(tf).TotalMinutes));
             Assert.Equal(TimeSpan.MaxValue, Time.ConvertTimeFrameToTimeSpan(TimeFrameEx.tfi_TICK));
-            Assert.Equal(TimeSpan.MaxValue, Time.ConvertTimeFrameToTimeSpan(TimeFrameEx.Weeks));
+            Assert.Equal(TimeSpan.FromDays(7), Time.ConvertTimeFrameToTimeSpan(TimeFrameEx.Weeks));
         }
 
         [Fact]

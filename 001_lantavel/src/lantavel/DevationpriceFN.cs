@@ -22,10 +22,10 @@ public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> lis
                 return -1;
 
             double x_first = 0;
-            // The run used for the slope is data.Count. With 10 points, a first V1 of 100 and a
-            // last V1 of 110, ratio = (110 - 100) / 10 = 1, so the line gives 100 at i = 0 and 109
-            // at i = 9.
-            double x_last = data.Count;
+            // The run used for the slope is the data.Count - 1 steps from the first point to the
+            // last. With 10 points, a first V1 of 100 and a last V1 of 109, ratio = (109 - 100) / 9
+            // = 1, so the line gives 100 at i = 0 and 109 at i = 9.
+            double x_last = data.Count - 1;
 
             double y_first = data[0].V1;
             double y_last = data.Last().V1;
@@ -79,8 +79,8 @@ public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> lis
             if (list_points_below.Count > 0 && list_points_below[0].Distance > distance)
                 distance = list_points_below[0].Distance;
             double middlePointDevation = (data.First().V1 + data.Last().V1) / 2;
-            // Continuing the example, a distance of 5 over a midpoint of (100 + 110) / 2 = 105
-            // gives about 4.76. A zero midpoint makes the double division give infinity or NaN
+            // Continuing the example, a distance of 5 over a midpoint of (100 + 109) / 2 = 104.5
+            // gives about 4.78. A zero midpoint makes the double division give infinity or NaN
             // instead of throwing.
             double p = distance / middlePointDevation * 100;
 

@@ -37,9 +37,8 @@ namespace lantavel
 
         public bool IsAboveCenterLine(DateTime Point_x, double Point_y)
         {
-            // Uses CenterLineY for both ends, so the center line is treated as horizontal and
-            // CenterLineY1 is ignored.
-            bool b = IsAbove(Point_x, Point_y, start, CenterLineY, end, CenterLineY); 
+            // The center line runs from CenterLineY at start to CenterLineY1 at end.
+            bool b = IsAbove(Point_x, Point_y, start, CenterLineY, end, CenterLineY1); 
             return b;
         }
 

@@ -145,6 +145,10 @@ namespace lantavel
 						// One day is written as 24 hours, that is 86,400 seconds.
 						return new TimeSpan(24, 0, 0);
 					}
+				case TimeFrameEx.tfi_1week:
+					{
+						return new TimeSpan(7, 0, 0, 0);
+					}
 				default: return TimeSpan.MaxValue;
 			}
 
