@@ -57,6 +57,7 @@ namespace Tests
             }
             Assert.Equal("01:02:03.5 ", ControlsUtils.TimeSpanToStringWithMs(new TimeSpan(0, 1, 2, 3, 5)));
             Assert.Equal("01:02:03.0 ", ControlsUtils.TimeSpanToStringWithMs(-new TimeSpan(1, 2, 3)));
+            Assert.Equal("00:00:01.500 ", ControlsUtils.TimeSpanToStringWithMs(TimeSpan.FromSeconds(-1.5)));
             Assert.Equal("1 days 2:3:4.0 ", ControlsUtils.TimeSpanToStringWithMs(new TimeSpan(1, 2, 3, 4)));
             Assert.Equal("01:02:03", ControlsUtils.TimeSpanToString(new TimeSpan(1, 2, 3)));
             Assert.Equal("1 days 2:3:4 ", ControlsUtils.TimeSpanToString(new TimeSpan(1, 2, 3, 4)));

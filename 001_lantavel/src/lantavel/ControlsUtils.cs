@@ -177,7 +177,7 @@ namespace lantavel
         {
             if (ts.Days == 0)
             {
-                return new DateTime(Math.Abs(ts.Ticks)).ToString("HH:mm:ss") + "." + ts.Milliseconds.ToString() + " ";
+                return new DateTime(Math.Abs(ts.Ticks)).ToString("HH:mm:ss") + "." + Math.Abs(ts.Milliseconds).ToString() + " ";
             }
             else
             {
