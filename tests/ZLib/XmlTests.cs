@@ -48,6 +48,8 @@ namespace Tests
             XMLBase.SaveObject(null, "nothing", root);
 
             for (int i = 0; i < values.Length; i++) Assert.Equal(values[i], XMLBase.Restore(root, "v" + i));
+            // DateTime equality ignores the Kind, so it is checked apart
+            Assert.Equal(DateTimeKind.Utc, ((DateTime)XMLBase.Restore(root, "v0")).Kind);
             Assert.Equal("15000000", root.SelectSingleNode("v1").Attributes["val"].Value);
             Assert.Equal(3.14, XMLBase.Restore(root, "pi"));
             Assert.Null(XMLBase.Restore(root, "nothing"));

@@ -181,9 +181,9 @@ namespace lantavel
 
              case "System.DateTime":
                 // The "o" format does not depend on the culture, so the current culture does not
-                // change the result.
+                // change the result; RoundtripKind gives back the Kind that "o" saved.
                 var culture = CultureInfo.CurrentCulture;
-                DateTime dt2 = DateTime.ParseExact(val, "o", culture);
+                DateTime dt2 = DateTime.ParseExact(val, "o", culture, DateTimeStyles.RoundtripKind);
                 return dt2;
 
              case "System.Boolean":
