@@ -8,6 +8,19 @@ using ZLib;
 namespace Tests
 {
     /// <summary>
+    /// The processor time this process uses while the test thread sleeps ms milliseconds.
+    /// </summary>
+    static class Cpu
+    {
+        public static TimeSpan UsedWhileSleeping(int ms)
+        {
+            var before = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(ms);
+            return System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - before;
+        }
+    }
+
+    /// <summary>
     /// Loopback ports and bounded waits for the network tests.
     /// </summary>
     static class Net

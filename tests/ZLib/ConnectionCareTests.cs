@@ -107,6 +107,7 @@ namespace Tests
             server.Start();
             var client = new SSLClient("localhost", port);
             client.UseSSL = true;
+            client.IgnoreUntrustedRoot = true; // the test certificate is self-signed
             try
             {
                 Assert.True(client.ConnectSync());
@@ -118,6 +119,37 @@ namespace Tests
             finally
             {
                 Net.Shutdown(server, client);
+            }
+        }
+
+        /// <summary>
+        /// A default client refuses a certificate from an untrusted root, and gives up on a peer
+        /// that never answers its handshake.
+        /// </summary>
+        [Fact]
+        public void SslClientRefusesAnUntrustedRootAndGivesUpOnASilentPeer()
+        {
+            string pfx = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZLib", "localhost.pfx");
+            int port = Net.FreePort();
+            var server = new SSLServer(port, new X509Certificate2(pfx, "test"));
+            server.Start();
+            int plainPort;
+            var plain = Net.StartServer(out plainPort);
+            Func<int, bool> connect = p =>
+            {
+                var client = new SSLClient("localhost", p) { UseSSL = true, ConnectionTimeout = 1000 };
+                try { return Net.Await(() => System.Threading.Tasks.Task.Run(() => client.ConnectSync()), 8000); }
+                finally { client.Close(); }
+            };
+            try
+            {
+                Assert.False(connect(port));
+                Assert.False(connect(plainPort));
+            }
+            finally
+            {
+                server.Stop();
+                plain.Stop();
             }
         }
     }

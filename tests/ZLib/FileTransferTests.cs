@@ -81,6 +81,14 @@ namespace Tests
                 chunk.FileData[0] ^= 0xFF;
                 return spoiled = true;
             };
+            // a chunk that arrives twice is taken once, and the chunks after it still fit
+            bool repeated = false;
+            relay.Repeat = oc =>
+            {
+                var chunk = oc.Obj as ChunkContainer;
+                if (repeated || chunk == null || chunk.CurrentChunk != 1) return false;
+                return repeated = relay.FromClient.OfType<ChunkContainer>().Count(c => c.CurrentChunk == 1) == 2;
+            };
             var client = Net.Connect(relay.Port);
             bool complete = false;
             client.FileInfo += (act, st, pct, name, left) => complete |= st == FileTransferStatus.complete;
@@ -89,7 +97,7 @@ namespace Tests
                 string big = MakeFile("big.bin", 150000);
                 client.SendFile(big);
                 Assert.True(Net.WaitFor(() => complete, 15000));
-                Assert.True(spoiled);
+                Assert.True(spoiled && repeated);
                 Assert.Equal(2, relay.FromClient.OfType<ChunkContainer>().Count(c => c.CurrentChunk == 1));
                 Assert.Equal(File.ReadAllBytes(big), File.ReadAllBytes(Path.Combine(dir, "server", "big.bin")));
             }
@@ -98,6 +106,47 @@ namespace Tests
                 relay.Dispose();
                 Net.Shutdown(server, client);
             }
+        }
+
+        /// <summary>
+        /// A chunk that fails its check five times, or a receiver that stops answering, ends the
+        /// transfer as aborted rather than complete.
+        /// </summary>
+        [Fact]
+        public void TransferThatCannotGetThroughIsReportedAborted()
+        {
+            int port;
+            var server = Net.StartServer(out port);
+            server.FilesDirectory = Path.Combine(dir, "server");
+            foreach (bool silent in new[] { false, true })
+            {
+                var relay = new Relay(port);
+                relay.Alter = oc =>
+                {
+                    var chunk = oc.Obj as ChunkContainer;
+                    if (chunk == null || chunk.CurrentChunk != 1) return false;
+                    if (silent) relay.Paused = true;
+                    else chunk.FileData[0] ^= 0xFF;
+                    return !silent;
+                };
+                var client = Net.Connect(relay.Port);
+                client.GetChannel().SyncTimeout = 500;
+                var events = new ConcurrentQueue<FileTransferStatus>();
+                client.FileInfo += (act, st, pct, name, left) => events.Enqueue(st);
+                try
+                {
+                    client.SendFile(MakeFile("big.bin", 150000));
+                    Assert.True(Net.WaitFor(() => events.Contains(FileTransferStatus.aborted) || events.Contains(FileTransferStatus.complete), 15000));
+                    Assert.DoesNotContain(FileTransferStatus.complete, events);
+                }
+                finally
+                {
+                    relay.Paused = false;
+                    relay.Dispose();
+                    client.Close();
+                }
+            }
+            Net.Shutdown(server);
         }
 
         [Fact]

@@ -58,6 +58,16 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, 50).Select(i => i.ToString()), fromMessenger);
             queue.Dispose();
 
+            // an item that nobody handles yet waits without spinning, and goes out once a
+            // handler is attached
+            var idle = new AsyncQueue<int>();
+            idle.EnQue(7);
+            Assert.True(Cpu.UsedWhileSleeping(600) < TimeSpan.FromMilliseconds(300));
+            int late = 0;
+            idle.QueNotEmpyEvent += i => late = i;
+            Assert.True(Net.WaitFor(() => late == 7));
+            idle.Dispose();
+
             var squeue = new SQueue();
             squeue.Enqueue(new ObjContainer { Obj = 1 });
             squeue.Enqueue(new ObjContainer { Obj = 2 });

@@ -11,7 +11,7 @@ namespace Tests
     /// <summary>
     /// Forwards one client connection to a server on loopback. Frames from the client are read
     /// whole, so a test can see each object, change it (Alter returns true when it did) or slow
-    /// it; Paused holds both directions.
+    /// it, or send it twice (Repeat); Paused holds both directions.
     /// </summary>
     class Relay : IDisposable
     {
@@ -20,6 +20,7 @@ namespace Tests
         TcpClient toClient, toServer;
         public readonly ConcurrentQueue<object> FromClient = new ConcurrentQueue<object>();
         public Func<ObjContainer, bool> Alter;
+        public Func<ObjContainer, bool> Repeat;
         public volatile bool Paused;
 
         public Relay(int serverPort)
@@ -64,8 +65,11 @@ namespace Tests
                 FromClient.Enqueue(oc.Obj);
                 if (Alter != null && Alter(oc)) body = BaseComm.SerilizeObject(oc);
                 while (Paused) Thread.Sleep(20);
-                to.Write(BitConverter.GetBytes(body.Length), 0, 4);
-                to.Write(body, 0, body.Length);
+                for (int i = Repeat != null && Repeat(oc) ? 2 : 1; i > 0; i--)
+                {
+                    to.Write(BitConverter.GetBytes(body.Length), 0, 4);
+                    to.Write(body, 0, body.Length);
+                }
             }
         }
 

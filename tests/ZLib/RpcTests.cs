@@ -29,6 +29,12 @@ namespace Tests
         public int Boom(int n) { throw new Exception("boom " + n); }
     }
 
+    public class LoginGuarded : MarshalByRefObject
+    {
+        public static int Calls;
+        public int Touch() { return ++Calls; }
+    }
+
     public interface IGreeter { string Greet(string name); }
 
     public class Greeter : IGreeter

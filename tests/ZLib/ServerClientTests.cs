@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -67,9 +68,16 @@ namespace Tests
                 Assert.True(async.Connected);
                 Assert.True(Net.WaitFor(() => server.GetAllClientIDs().Length == 2));
 
+                // connecting again closes the old connection, and Close ends its sending thread
+                var old = background.GetChannel();
+                var sending = (Thread)typeof(RawChannel).GetField("_SendingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(old);
+                Assert.True(background.ConnectSync());
+                Assert.True(Net.WaitFor(() => removed.Count == 1 && server.GetAllClientIDs().Length == 2));
+                Assert.True(sending.Join(2000));
+
                 background.Close();
                 Assert.False(background.Connected);
-                Assert.True(Net.WaitFor(() => removed.Count == 1 && server.GetAllClientIDs().Length == 1));
+                Assert.True(Net.WaitFor(() => removed.Count == 2 && server.GetAllClientIDs().Length == 1));
             }
             finally
             {
@@ -103,6 +111,43 @@ namespace Tests
             finally
             {
                 Net.Shutdown(server, good, bad);
+            }
+        }
+
+        [Fact]
+        public void PeerThatHasNotLoggedInReachesNeitherDataRxNorRpc()
+        {
+            int port = Net.FreePort();
+            var server = new Server(port);
+            server.UsePasswordForClients = true;
+            server.LoginEvent += (user, pass) => "ann".Equals(user) && "secret".Equals(pass);
+            var atServer = new ConcurrentQueue<object>();
+            server.DataRx += (id, o, rr) => { atServer.Enqueue(o); return null; };
+            server.Start();
+            var client = new Client(Net.Host, port);
+            try
+            {
+                var call = new RpcObject { ClassName = typeof(LoginGuarded).AssemblyQualifiedName, MethodName = "Touch", Args = new object[0] };
+                using (var socket = new TcpClient(Net.Host, port))
+                {
+                    var stream = socket.GetStream();
+                    foreach (var o in new object[] { call, "before login", new ConnRequestObject { User = "ann", Password = "guess" }, call, "after a wrong login" })
+                    {
+                        byte[] frame = Frame(o);
+                        stream.Write(frame, 0, frame.Length);
+                    }
+                    Thread.Sleep(500);
+                }
+                Assert.Equal(0, LoginGuarded.Calls);
+                Assert.Empty(atServer);
+
+                client.SetCredentials("ann", "secret");
+                Assert.True(client.ConnectSync());
+                Assert.Equal(1, ((LoginGuarded)client.CreateProxy(typeof(LoginGuarded))).Touch());
+            }
+            finally
+            {
+                Net.Shutdown(server, client);
             }
         }
 
@@ -154,6 +199,40 @@ namespace Tests
                     Assert.True(Task.WaitAll(calls, 15000));
                     for (int i = 0; i < 3; i++) Assert.Equal("reply:q" + i, calls[i].Result);
                 }
+            }
+            finally
+            {
+                Net.Shutdown(server, client);
+            }
+        }
+
+        /// <summary>
+        /// While the server's receive thread is busy with "slow", the request waits there and the
+        /// server sends unrelated objects: they neither answer the request nor extend its wait.
+        /// </summary>
+        [Fact]
+        public void OnlyTheRequestsOwnReplyEndsTheWait()
+        {
+            int port = Net.FreePort();
+            var server = new Server(port);
+            server.DataRx += (id, o, rr) => { if ("slow".Equals(o)) Thread.Sleep(1500); return "reply:" + o; };
+            server.Start();
+            var client = new AsyncClient(Net.Host, port);
+            try
+            {
+                Assert.True(client.ConnectSync());
+                int id = server.GetAllClientIDs()[0];
+                Action noise = () => Task.Run(() => { for (int i = 0; i < 12; i++) { Thread.Sleep(100); server.Send(id, "noise"); } });
+                client.Send("slow");
+                noise();
+                Assert.Equal("reply:ask", client.SendSync("ask"));
+
+                client.GetChannel().SyncTimeout = 500;
+                client.Send("slow");
+                noise();
+                var start = DateTime.Now;
+                Assert.Null(Net.Await(() => client.SendASync("late")));
+                Assert.True((DateTime.Now - start).TotalMilliseconds < 1200);
             }
             finally
             {

@@ -42,16 +42,20 @@ namespace Tests
         {
             var root = Root();
             var when = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
-            object[] values = { when, TimeSpan.FromSeconds(1.5), true, "text", new[] { "a", "b" }, (ushort)1, (short)-2, -3, 4u };
+            object[] values = { when, TimeSpan.FromSeconds(1.5), true, "text", new[] { "a", "b" }, (ushort)1, (short)-2, -3, 4u, new[] { "x,y", "", "c\\" } };
             for (int i = 0; i < values.Length; i++) XMLBase.SaveObject(values[i], "v" + i, root);
+            // a double keeps every digit, and a file saved under one culture reads under another
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             XMLBase.SaveObject(3.14159, "pi", root);
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             XMLBase.SaveObject(null, "nothing", root);
 
             for (int i = 0; i < values.Length; i++) Assert.Equal(values[i], XMLBase.Restore(root, "v" + i));
             // DateTime equality ignores the Kind, so it is checked apart
             Assert.Equal(DateTimeKind.Utc, ((DateTime)XMLBase.Restore(root, "v0")).Kind);
             Assert.Equal("15000000", root.SelectSingleNode("v1").Attributes["val"].Value);
-            Assert.Equal(3.14, XMLBase.Restore(root, "pi"));
+            Assert.Equal(3.14159, XMLBase.Restore(root, "pi"));
             Assert.Null(XMLBase.Restore(root, "nothing"));
             Assert.Null(XMLBase.Restore(root, "missing"));
             Assert.Equal(0, XMLBase.TryRestore<int>(root, "v3"));

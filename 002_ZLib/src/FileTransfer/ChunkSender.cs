@@ -77,8 +77,7 @@ namespace FileTransfer
                 }
             }
         }
-        //We do not lock the queue in this function because it also makes the interrupt func to wait for it (if lock function is used)
-        //so the interrupt can be taken too late.
+        //The queue is locked only while a stream is taken out, not while it is sent, so an interrupt is never held up by a running file.
 
         private void SenderLoop()
         {
@@ -105,7 +104,9 @@ namespace FileTransfer
 
                     // Only one stream per wake; the Set at the end of SendChunks wakes the loop
                     // for the next one.
-                    SendStream(pendingStreams.Dequeue());
+                    StreamContainer next;
+                    lock (this) next = pendingStreams.Dequeue();
+                    SendStream(next);
                     sendSignaled = false;
                 }
                 catch (Exception ex)
@@ -121,7 +122,7 @@ namespace FileTransfer
           /// </summary>
           internal void AbortPending()  
          {    cancelRequested=true;
-            pendingStreams.Clear();
+            ClearPending();
             sendSignaled = false ;
         }
           /// <summary>
@@ -133,10 +134,23 @@ namespace FileTransfer
         {
             cancelRequested = true;     // to signal sendandwait func that it is interrupted.
             Thread.Sleep(100);
-            pendingStreams.Clear();
+            ClearPending();
             sendSignaled = false;
             transferring = false;
             cancelRequested = false;
+        }
+
+        /// <summary>
+        /// Drops the queued files, closing their content streams.
+        /// </summary>
+        private void ClearPending()
+        {
+            lock (this)
+            {
+                foreach (StreamContainer s in pendingStreams)
+                    if (s.ContentStream != null) s.ContentStream.Close();
+                pendingStreams.Clear();
+            }
         }
 
         internal void ReportProgress(TransferAction action, FileTransferStatus status, int percent, string fileName, TimeSpan remaining)
@@ -265,8 +279,8 @@ namespace FileTransfer
 
                           ChunkContainerResponse response = null;
                           int _retry = 0;
-                          // Up to 5 attempts. If all of them fail, the last non-OK response is
-                          // kept and the loop moves on to the next chunk.
+                          // Up to 5 attempts. If all of them fail, the transfer stops and is
+                          // reported aborted, so no chunk is skipped.
                           while (_retry < 5)    // try  until communication with the receiver is retrieved
                           {
                               // SRC is applied only to real data chunks, never to the abort
@@ -281,6 +295,8 @@ namespace FileTransfer
                               channel.Add_AsyncMessage(MessageLevel.Error, "RDMultipart.SendChunks: Did not receive a response from the Receiver at chunk no: " + _retry.ToString());
                               _retry++;
                           }
+                          if (!response.OK && !cancelRequested)
+                              mustClose = true;
                           if (response.MustAbort)
                           {
                               mustClose = true;  // do not send anymore chunks, we gat an evil Abort signal from target !
@@ -303,6 +319,7 @@ namespace FileTransfer
                       catch (Exception cc)
                       {
                           channel.Add_AsyncMessage(MessageLevel.Error, "RDMultipart.SendChunks: Exception while sending chunk: " + cc.Message);
+                          mustClose = true;  // the chunk did not get through, so the file is not complete
                           break;
                       }
 

@@ -92,13 +92,14 @@ class ChunkReceiver
 
 		       	Res.OK = true;
 			// Counts chunks since the first one; chunks 0 and -1 are not checked, so chunk n must
-			// arrive as the n-th after chunk 0.
+			// arrive as the n-th after chunk 0. A chunk out of sequence is not counted.
 			ToltalReceivedPreviousSeeions++;
 			if(cont.CurrentChunk != 0 && cont.CurrentChunk != -1)
 			{
 				if(cont.CurrentChunk != ToltalReceivedPreviousSeeions)
 		    		{
 					_Channel.Add_AsyncMessage(ZLib.MessageLevel.Error,"SEQ FAIL - Rec = " + cont.CurrentChunk);
+					ToltalReceivedPreviousSeeions--;
 		    			// Res.OK stays true; the caller sees the sequence error only through the
 		    			// message.
 		    			Res.Message = "seq";
@@ -110,6 +111,9 @@ class ChunkReceiver
 			if(cont.FirstChunk == true)
 			{
 				StartTime = DateTime.Now;
+				// A stream left open by an interrupted transfer is closed before it is replaced.
+				if(_StreamContainer != null && _StreamContainer.ContentStream != null)
+					_StreamContainer.ContentStream.Close();
 				_StreamContainer = new ZLib.StreamContainer();
 				_ChunkDescriptor = cont.Descriptor;
 				

@@ -109,11 +109,12 @@ namespace ZLib
 				InQue.Enqueue(oc);
 				_SendEvent.Set();
 
+				// сигнал общий для всех вызовов и мог достаться другому: после ожидания
+				// ответ ищется в списке, и только если его нет по истечении SyncTimeout - null
+				DateTime until = DateTime.Now.AddMilliseconds(SyncTimeout);
 				while (true)
 				{
-					// сигнал общий для всех вызовов и мог достаться другому: после ожидания
-					// ответ ищется в списке, и только если его нет по истечении SyncTimeout - null
-					bool signalled = _RespObjReceivedEvent.WaitOne(SyncTimeout, false);
+					bool signalled = _RespObjReceivedEvent.WaitOne(Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds), false);
 					lock (receivedResponses)
 					{
 						for (int i = receivedResponses.Count - 1; i > -1; i--)
@@ -126,7 +127,7 @@ namespace ZLib
 							}
 						}
 					}
-					if (!signalled)
+					if (!signalled || DateTime.Now >= until)
 						return null;
 				}
 			}

@@ -54,8 +54,9 @@ namespace ZLib {
                     // signal arrives.
                     bool f= sig_.WaitOne(1000, false);
                     lock(sync_Evt) {
-                    while(_Queue.Count>0) {
-                        // With no subscriber, items stay queued until a handler is attached.
+                    // With no subscriber, items stay queued until a handler is attached; the loop
+                    // then waits again instead of spinning.
+                    while(_Queue.Count>0 && QueNotEmpyEvent!=null) {
                         if(QueNotEmpyEvent!=null) {
                             lock(sync) o=_Queue.Dequeue();
                             QueNotEmpyEvent(o);
@@ -93,6 +94,7 @@ namespace ZLib {
                     thr=null;
                 }
             }
+            sig_.Close();
         }
     }
 }

@@ -17,6 +17,7 @@ namespace ZLib
 	{
 		private MemoryStream memRxObjSize = new MemoryStream();
 		protected ObjContainer _RetObj;
+		private ObjContainer _RespObj; ///<последний принятый ответ; его ждёт SendSync
 
 		private int rxObjSize;
 		protected AutoResetEvent _RespObjReceivedEvent = new AutoResetEvent(false); ///<объект синхронизации обработки события прибытия пакета
@@ -265,15 +266,20 @@ namespace ZLib
       }
 
       _SendEvent.Set();
-      var res = _RespObjReceivedEvent.WaitOne(syncTimeout, false);
-
-      if (!res)
+      // событие взводит любой входящий объект (и keep-alive), поэтому ждём ответ
+      // именно на этот запрос - по ResponseID, пока не выйдет syncTimeout
+      var until = DateTime.Now.AddMilliseconds(syncTimeout);
+      bool res;
+      do
       {
-        Add_AsyncMessage(MessageLevel.Error, "Ответ не получен в течение заданного времени: " + syncTimeout.ToString());
-        return null;
-      }
-      object ret = _RetObj.Obj;
-      return ret;
+        res = _RespObjReceivedEvent.WaitOne(Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds), false);
+        var resp = _RespObj;
+        if (resp != null && resp.ResponseID == el.RequestID)
+          return resp.Obj;
+      } while (res);
+
+      Add_AsyncMessage(MessageLevel.Error, "Ответ не получен в течение заданного времени: " + syncTimeout.ToString());
+      return null;
     }
 
 		/// <summary>
@@ -465,6 +471,9 @@ namespace ZLib
 					// Сервер - стыковка с клиентом подтверждена
 					if (Channel_ConnectConfirmedArrived(_RetObj.Obj))
 						return;
+					// Сервер - объекты клиента, не прошедшего вход, не обрабатываются
+					if (IsServer && !_ConnectionSuccessfull)
+						return;
 
 					if (ProcessPendingRpcRequest())
 						return;
@@ -482,6 +491,8 @@ namespace ZLib
 						}
 					}
 
+					if (_RetObj.IsResponse)
+						_RespObj = _RetObj;
 					_RespObjReceivedEvent.Set();
 
 					// если требуется ответ
@@ -548,6 +559,7 @@ namespace ZLib
 				outCont.Obj = retRpcObj;
 				outCont.ResponseRequired = false;
 				outCont.IsResponse = true;
+				outCont.ResponseID = _RetObj.RequestID;
 				((RpcObject)outCont.Obj).ErrMessage = "Входной объект неизвестен - " + rpcObj.ClassName +
 						". Проверьте, что на клиенте установлен обработчик SpcRpc. Необходимо наследование от ISpcRpc для объекта, методы которого вызываются удаленно.";
 				_RespObjReceivedEvent.Set();
@@ -566,6 +578,7 @@ namespace ZLib
 			outContainer.Obj = retRpcObj;
 			outContainer.ResponseRequired = false;
 			outContainer.IsResponse = true;
+			outContainer.ResponseID = _RetObj.RequestID;
 			_RespObjReceivedEvent.Set();
 			Channel_SendObjectInternal(outContainer);
 			return true;

@@ -55,7 +55,7 @@ namespace ZLib
         public Client()
         {
             // The reconnect timer is started from the constructor, so every Client ticks once a
-            // second for its whole lifetime, even if it never connects.
+            // second, even if it never connects, until Close stops it.
             reconnectTimer = new TimerWithTry(this);
             reconnectTimer.Period = 1000;
             reconnectTimer._Tick += OnReconnectTimerTick;
@@ -281,9 +281,13 @@ namespace ZLib
                 // This is set before the attempt on purpose, so that a failed first connect still
                 // lets the timer retry it.
                 connectionState = ConnectionState.Connected;
+                // Close stops the reconnect timer; a new connect starts it again.
+                reconnectTimer.Start();
                 lastConnectAttempt = System.DateTime.Now;
                 isConnecting = true;
-                // Each attempt replaces the old channel without closing it first.
+                // Each attempt closes the old channel and its socket before replacing it.
+                if (_ClientHandler != null)
+                    _ClientHandler.Close();
                 _ClientHandler = CreateChannel();
                 _ClientHandler.ObjRx = new ObjectReceiveDelegate(ReceiveObject);
                 var socketConnected = _ClientHandler.ConnectSync(host, port);
@@ -319,6 +323,8 @@ namespace ZLib
                         return true;
                     }
 
+                    // The socket is connected but the handshake or login failed, so it is closed.
+                    _ClientHandler.Close();
                     AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(5350));
                     return false;
 
@@ -371,6 +377,7 @@ namespace ZLib
             try
             {
                 connectionState = ConnectionState.Closed;
+                reconnectTimer.Stop();
                 _ClientHandler.Close();
             }
             catch (Exception e)
@@ -387,8 +394,8 @@ namespace ZLib
         {
             try
             {
-                // If no connect has ever run, _ClientHandler is null. The exception is caught, and
-                // then the Close call in the catch throws again.
+                // If no connect has ever run, _ClientHandler is null; the exception is caught and
+                // null is returned.
                 return _ClientHandler.SendSync(obj);
             }
             catch (Exception e)
@@ -396,7 +403,8 @@ namespace ZLib
                 AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(5548) + e.Message);
                 // Any failure to send closes the channel. This lets the reconnect timer take over
                 // while AutoReconnect is on.
-                _ClientHandler.Close();
+                if (_ClientHandler != null)
+                    _ClientHandler.Close();
                 return null;
 
             }
@@ -414,7 +422,8 @@ namespace ZLib
             catch (Exception e)
             {
                 AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(5574) + e.Message);
-                _ClientHandler.Close();
+                if (_ClientHandler != null)
+                    _ClientHandler.Close();
             }
         }
 

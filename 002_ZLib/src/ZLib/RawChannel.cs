@@ -190,7 +190,8 @@ namespace ZLib
                 // sent.
                 while (_SendingQueue.Count > 0 && !SendThreadStop)
                 {
-                    byte[] databytes = _SendingQueue.Dequeue();
+                    byte[] databytes;
+                    lock (_SendingQueue) databytes = _SendingQueue.Dequeue();
                     SendRawData(databytes);
                 }
             }
@@ -268,6 +269,8 @@ namespace ZLib
                 // Stopping the sending thread comes first so it takes no more queued data while
                 // the stream is being torn down.
                 SendThreadStop = true;
+                // Wakes the sending thread so it sees the stop flag and ends.
+                _SendingThreadEvent.Set();
                 Add_AsyncMessage(MessageLevel.Info, StringLookup.Messages.UIKKu3Vv8(5706));
                 Add_SyncMessage(_ClientID, TcpAction.Disconnected, StringLookup.Messages.UIKKu3Vv8(5774));
                 if (IsServer)
@@ -280,9 +283,10 @@ namespace ZLib
                     Add_AsyncMessage(MessageLevel.Info, StringLookup.Messages.UIKKu3Vv8(5848) + me.clients.Count.ToString() + StringLookup.Messages.UIKKu3Vv8(5920));
                 }
                 _ConnectionSuccessfull = false;
-                // _NetworkStream is null if AfterSocketConnected never ran; the exception this
-                // raises is only logged, and the socket and timer are then not closed.
-                _NetworkStream.Dispose();
+                // _NetworkStream is null if AfterSocketConnected never ran; the socket and timer
+                // are closed all the same.
+                if (_NetworkStream != null)
+                    _NetworkStream.Dispose();
                 if (ClientSocket != null)
                     ClientSocket.Close();
                 if (_TimerWithTry != null)
@@ -385,9 +389,8 @@ namespace ZLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendBytes(byte[] barr)
         {
-            // Queue<T> is not thread-safe; enqueueing here while the sending thread dequeues
-            // relies on callers and that thread not overlapping.
-            _SendingQueue.Enqueue(barr);
+            // Queue<T> is not thread-safe, so callers and the sending thread take it in turn.
+            lock (_SendingQueue) _SendingQueue.Enqueue(barr);
             _SendingThreadEvent.Set();
         }
 

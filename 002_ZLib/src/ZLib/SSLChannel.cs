@@ -40,7 +40,12 @@ else
 	SSLClient cl = _parent as SSLClient;
 	(_NetworkStream as SslStream).BeginAuthenticateAsClient(cl.Host, null, cl.SslProtocols, cl.CheckCertificateRevocation, authCallback, _NetworkStream);
 }
-   authenticated.WaitOne();
+   // A peer that never finishes the handshake is dropped after ConnectionTimeout.
+   if (!authenticated.WaitOne(ConnectionTimeout, false))
+   {
+      if (IsServer) Close();
+      throw new TimeoutException();
+   }
 }
 		bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors policyErrors)
 		{
@@ -61,7 +66,9 @@ else
 							{
 								Add_SyncMessage(-1, TcpAction.ClientSSLValidateSertificate, StringLookup.Messages.GetString(10424));
 								Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10506));
-								Close();
+								// Closed on the next timer tick: disposing the stream inside its own
+								// handshake callback crashes the TLS layer.
+								KillChannelAfter(0);
 								trusted = false;
 							}
 						}

@@ -13,8 +13,8 @@ namespace ZLib
 
         public SSLClient(string host, int port) : base(host, port)
         {
-            sslProtocols = SslProtocols.Default;
-            ignoreUntrustedRoot = true;
+            sslProtocols = SslProtocols.Tls12;
+            ignoreUntrustedRoot = false;
             useSsl = false;
         }
 

@@ -13,7 +13,7 @@ namespace ZLib
         public SSLServer(int port, X509Certificate serverCert) : base(port)
         {
             ServerCert = serverCert;
-            SslProtocols = SslProtocols.Default;
+            SslProtocols = SslProtocols.Tls12;
         }
 
         public X509Certificate ServerCert { get; set; }

@@ -111,7 +111,7 @@ remove
 		{
 			try
 			{
-				clients[ClientID].Close();
+				GetClient(ClientID).Close();
 			}
 			catch (Exception e) { AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(9742) + e.Message); }
 		}
@@ -119,7 +119,8 @@ remove
 
 		public Channel GetClient(int ClientID)
 		{
-			Channel ch = clients[ClientID];
+			Channel ch;
+			lock (clients) ch = clients[ClientID];
 			return ch;
 		}
 
@@ -187,12 +188,12 @@ remove
 
 		public void Put(int ClientID, string Name, Object obj)
 		{
-			Channel ch = clients[ClientID];
+			Channel ch = GetClient(ClientID);
 			ch.Put(Name, obj);
 		}
 		public object Get(int ClientID, string Name)
 		{
-			object obj = clients[ClientID].Get(Name);
+			object obj = GetClient(ClientID).Get(Name);
 			return obj;
 		}
 
@@ -279,12 +280,12 @@ remove
 		{
 			try
 			{
-				return clients[ClientID].SendSync(obj);
+				return GetClient(ClientID).SendSync(obj);
 			}
 			catch (Exception e)
 			{
 				AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10262) + e.Message);
-				clients[ClientID].Close();
+				CloseConnection(ClientID);
 				return null;
 			}
 		}
@@ -292,7 +293,7 @@ remove
 		
 		public void Send(Object data)
 		{
-			foreach (Channel ch in clients.Values)
+			foreach (Channel ch in GetAllClients())
 			{
 				try
 				{
@@ -309,13 +310,13 @@ remove
 		{
 			try
 			{
-				Channel ch = clients[ClientID];
+				Channel ch = GetClient(ClientID);
 				ch.Send(data);
 			}
 			catch (Exception e)
 			{
 				AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10358) + e.Message);
-				clients[ClientID].Close();
+				CloseConnection(ClientID);
 			}
 		}
 		

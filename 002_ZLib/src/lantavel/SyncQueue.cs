@@ -60,7 +60,14 @@ namespace lantavel
             {
                 try
                 {
-                    this.queue.Enqueue(obj);
+                    // A signal left by an item that an earlier, timed-out sender queued is cleared,
+                    // and the worker signals only once the queue is empty, so the wait ends when
+                    // this item has been handled.
+                    lock (this.queue)
+                    {
+                        this.itemProcessed.Reset();
+                        this.queue.Enqueue(obj);
+                    }
 
                     this.itemEnqueued.Set();
 
@@ -94,7 +101,7 @@ namespace lantavel
                     {
                         while (queue.Count > 0)
                         {
-                            item = queue.Dequeue();
+                            lock (queue) item = queue.Dequeue();
                             if (QueNotEmpyEvent != null)
                             {
                                 // The handler runs on the worker thread. If it throws, this item
@@ -103,11 +110,13 @@ namespace lantavel
                                 QueNotEmpyEvent(item);
                             }
 
-                            itemProcessed.Set();
+                            lock (queue)
+                                if (queue.Count == 0)
+                                    itemProcessed.Set();
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     string msg = null;
                     if (item != null)
@@ -118,6 +127,7 @@ namespace lantavel
                         catch (Exception) {
                             msg = "error in catching exception";            
                         }
+                    BaseComm.AddStaticDiagMess(MessageLevel.Error, "SyncQueue: " + msg + ": " + ex.Message);
 
                 }
             }
@@ -145,6 +155,8 @@ namespace lantavel
                     this.workerThread = null;
                 }
             }
+            this.itemEnqueued.Close();
+            this.itemProcessed.Close();
             
         }
     }

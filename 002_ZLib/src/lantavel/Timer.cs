@@ -68,7 +68,9 @@ namespace lantavel
 
     private void TimerProc()
     {
-      while (!ServiceStopped)
+      // A thread that a later Start has replaced ends too, even though that Start cleared the
+      // stop flag.
+      while (!ServiceStopped && TimerThread == Thread.CurrentThread)
       {
         // _Period is read on every pass, so a change to Period takes effect at the next wait. A
         // false result means the time ran out and a tick is due; true means Stop signalled.

@@ -81,11 +81,11 @@ namespace lantavel
 
              case "System.String[]":
                 string[] arW = (string[])obj;
-                // Every item is followed by a comma, so {"a","b"} becomes "a,b,"; Restore drops
-                // the empty last piece.
+                // Every item is followed by a comma, so {"a","b"} becomes "a,b,"; a comma or a
+                // backslash inside an item is written after a backslash.
                 val = "";
                 foreach(var it in arW)
-                    val += it+",";
+                    val += (it ?? "").Replace("\\", "\\\\").Replace(",", "\\,")+",";
                 break;
 
              case "System.UInt16":
@@ -107,12 +107,11 @@ namespace lantavel
             
              case "System.Double":
                 double val_dbl = (double)obj;
-                // "F2" rounds to two decimals and uses the current culture, so 3.14159 is saved as
-                // "3.14" and the rest is lost.
-                val = val_dbl.ToString("F2");
+                // "R" with the invariant culture keeps every digit and reads back under any culture.
+                val = val_dbl.ToString("R", CultureInfo.InvariantCulture);
             break;
             
-            case "VZSharp.NullObject":
+            case "lantavel.NullObject":
                 val = "NULL";
             	break;
             }
@@ -193,16 +192,24 @@ namespace lantavel
                 return val;
 
              case "System.String[]":
-                // Empty items are dropped, so an empty string inside an array does not survive a
+                // Each unescaped comma ends an item, so empty items and escaped commas survive a
                 // round trip.
-                string[] av2 = val.Split(',');
                 List<string> av = new List<string>();
-                foreach(var it in av2)
+                var item = new System.Text.StringBuilder();
+                for(int i = 0; i < val.Length; i++)
                 {
-                    if(string.IsNullOrEmpty(it))
-                        continue;
-                    av.Add(it);
+                    if(val[i] == '\\' && i + 1 < val.Length)
+                        item.Append(val[++i]);
+                    else if(val[i] == ',')
+                    {
+                        av.Add(item.ToString());
+                        item.Length = 0;
+                    }
+                    else
+                        item.Append(val[i]);
                 }
+                if(item.Length > 0)
+                    av.Add(item.ToString());
                 return av.ToArray();
 
              case "System.UInt16":
@@ -218,11 +225,11 @@ namespace lantavel
 	        case "System.UInt32":
                 return UInt32.Parse(val);
 
-             // Parsing uses the current culture, the same culture used when saving.
+             // Parsing uses the invariant culture, the same culture used when saving.
              case "System.Double":
-                return Double.Parse(val);
+                return Double.Parse(val, CultureInfo.InvariantCulture);
                 
-            case "VZSharp.NullObject":
+            case "lantavel.NullObject":
                 {
                     return null;
                 }
