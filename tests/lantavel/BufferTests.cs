@@ -26,6 +26,9 @@ namespace Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => new CircularList<int>(0));
             list.SetAll(9);
             Assert.Equal(new[] { 9, 9, 9 }, list.ToArray());
+            // a foreach that breaks early does not shorten the next one
+            foreach (int v in list) break;
+            Assert.Equal(3, list.Count());
         }
 
         [Fact]
@@ -64,6 +67,7 @@ namespace Tests
         public void CircularStreamGivesBytesBackInOrder()
         {
             var s = new CircularStream(8);
+            Assert.False(s.CanSeek);
             s.Write(new byte[] { 1, 2, 3, 4, 5 }, 0, 5);
             var read = new byte[3];
             Assert.Equal(3, s.Read(read, 0, 3));

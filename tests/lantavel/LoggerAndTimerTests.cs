@@ -91,6 +91,16 @@ namespace Tests
             Thread.Sleep(200);
             Assert.Equal(stopped, ticks);
 
+            // a restart right after Stop leaves one thread ticking, not two
+            timer.Start();
+            timer.Stop();
+            timer.Start();
+            Thread.Sleep(100);
+            int restarted = ticks;
+            Thread.Sleep(1000);
+            timer.Stop();
+            Assert.InRange(ticks - restarted, 10, 28);
+
             var failing = new TimerWithTry("pump", this) { Period = 50 };
             failing._Tick += () => { throw new Exception("broken"); };
             failing.Start();

@@ -50,6 +50,16 @@ namespace Tests
             Hub.Add(other);
             Assert.Throws<ArgumentException>(() => Hub.Add(other));
             Assert.Throws<KeyNotFoundException>(() => Hub.Get("no such hub"));
+
+            // messages that come faster than the sink takes them all arrive, in order, and a sync
+            // one returns once its own callback ran, not on the reply that an async one left
+            var order = new ConcurrentQueue<int>();
+            var direct = new DelegWrapper(m => { if (m.Code < 0) System.Threading.Thread.Sleep(200); order.Enqueue(m.Code); });
+            for (int i = 0; i < 50; i++) direct.DataCame(new BaseMessageContainer { _messCont = new CustMessContainer { Code = i } });
+            Assert.True(Net.WaitFor(() => order.Count == 50));
+            Assert.Equal(Enumerable.Range(0, 50), order);
+            direct.DataCame(new BaseMessageContainer { IsSync = true, _messCont = new CustMessContainer { Code = -1 } });
+            Assert.Equal(-1, order.Last());
         }
 
         [Fact]
@@ -62,6 +72,15 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, 20), fromSync);
             sync.Dispose();
 
+            // a handler slower than the 100 ms wait: the late confirmation of the first item does
+            // not confirm the second
+            var slow = new global::lantavel.SyncQueue<int>();
+            slow.QueNotEmpyEvent += i => System.Threading.Thread.Sleep(300);
+            Assert.False(slow.SendSync(1));
+            System.Threading.Thread.Sleep(400);
+            Assert.False(slow.SendSync(2));
+            slow.Dispose();
+
             var safe = new SafeQueue();
             var fromSafe = new ConcurrentQueue<int>();
             safe.QueNotEmpyEvent += m => fromSafe.Enqueue(m.MessID);
@@ -70,6 +89,17 @@ namespace Tests
             Assert.True(Net.WaitFor(() => fromSafe.Count == 20));
             Assert.Equal(sent.Select(m => m.MessID), fromSafe);
             safe.Dispose();
+
+            // a message posted before anyone listens waits without spinning, and goes out once a
+            // listener subscribes
+            var idle = new SafeQueue();
+            var early = new MessContainer();
+            idle.EnQue(early);
+            Assert.True(Cpu.UsedWhileSleeping(600) < TimeSpan.FromMilliseconds(300));
+            int got = 0;
+            idle.QueNotEmpyEvent += m => got = m.MessID;
+            Assert.True(Net.WaitFor(() => got == early.MessID));
+            idle.Dispose();
         }
     }
 }

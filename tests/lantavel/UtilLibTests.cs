@@ -56,6 +56,10 @@ namespace Tests
             var ext = Util_Lib.GetExtrema(z, 0, 100, Tol);
             Assert.Equal(new[] { "min21", "max41", "min61", "max81" }, ext.Select(e => e._et.ToString() + e.Index));
             Assert.Equal(41, ext[1].TickNumber);
+            // scanning back over a V or a peak, min and max both stop at the turn
+            double[] v = Enumerable.Range(0, 21).Select(i => (double)Math.Abs(i - 10)).ToArray();
+            Assert.Equal(11, Util_Lib.GetFirstExtremum(ExtremType.min, v, 20, 10));
+            Assert.Equal(11, Util_Lib.GetFirstExtremum(ExtremType.max, v.Select(x => 10 - x).ToArray(), 20, 10));
         }
 
         [Fact]
@@ -83,7 +87,7 @@ namespace Tests
             Assert.Equal(new TimeSpan(10), Util_Lib.CalcAveragePeriod(ext));
             Assert.Equal(0.25, Util_Lib.CalcAverageAmplitude(ext), 9);
             Assert.Equal(0, Util_Lib.CalcAverageAmplitude(new List<Extremum>()));
-            Assert.Throws<DivideByZeroException>(() => Util_Lib.CalcAveragePeriod(new List<Extremum>()));
+            Assert.Equal(TimeSpan.Zero, Util_Lib.CalcAveragePeriod(new List<Extremum>()));
         }
 
         [Fact]

@@ -76,6 +76,11 @@ namespace Tests
                 Assert.False(form.IsDisposed);
                 form.Show();
                 Assert.True(form.Visible);
+
+                // an application exit is not cancelled
+                var exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                typeof(Form).GetMethod("OnFormClosing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { exit });
+                Assert.False(exit.Cancel);
             }
         }
 

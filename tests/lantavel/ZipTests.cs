@@ -43,6 +43,15 @@ namespace Tests
             var unpacked = new MemoryStream();
             new GZipStream(new MemoryStream(packed.ToArray()), CompressionMode.Decompress).CopyTo(unpacked);
             Assert.Equal(data, unpacked.ToArray());
+
+            // Finish, then Dispose: the footer is written once
+            var finished = new MemoryStream();
+            var twice = new GZipOutputStream(finished) { IsStreamOwner = false };
+            twice.Write(data, 0, 100);
+            twice.Finish();
+            long length = finished.Length;
+            twice.Dispose();
+            Assert.Equal(length, finished.Length);
         }
 
         [Fact]
@@ -80,6 +89,19 @@ namespace Tests
             using (var s = dynamicSource.GetSource(null, file))
                 Assert.Equal("hello zip", new StreamReader(s).ReadToEnd());
             Assert.Null(dynamicSource.GetSource(null, null));
+
+            // a temporary copy that cannot be created fails instead of retrying forever
+            string gone = Path.Combine(dir, "gone");
+            Directory.CreateDirectory(gone);
+            File.Copy(zipPath, Path.Combine(gone, "z.zip"));
+            using (var zip = new ZipFile(Path.Combine(gone, "z.zip")))
+            {
+                var storage = new DiskArchiveStorage(zip);
+                Directory.Delete(gone, true);
+                var copy = System.Threading.Tasks.Task.Run(() => storage.MakeTemporaryCopy(new MemoryStream()));
+                Assert.True(((IAsyncResult)copy).AsyncWaitHandle.WaitOne(5000));
+                Assert.IsType<DirectoryNotFoundException>(copy.Exception.InnerException);
+            }
 
             var scan = new DirectoryEventArgs(dir, true);
             Assert.IsAssignableFrom<ScanEventArgs>(scan);

@@ -111,7 +111,7 @@ namespace lantavel
         public void Clear()
         {
             this.idx = 0;
-            this.items.Initialize();
+            Array.Clear(this.items, 0, this.items.Length);
             this.loaded = false;
         }
 
@@ -155,6 +155,9 @@ namespace lantavel
         }
         public void Dispose()
         {
+            // foreach disposes the enumerator when it ends or breaks, so the next one starts from
+            // the first slot.
+            this.Reset();
         }
         object IEnumerator.Current
         {

@@ -1,8 +1,10 @@
 /*
- * Runs a subscriber callback on its own background thread. The caller stores the message and sets
- * _signal. The worker wakes, passes the inner payload to the callback, then sets _outEvent. For a
+ * Runs a subscriber callback on its own background thread. The caller queues the message and sets
+ * _signal. The worker wakes, passes each queued payload to the callback, then sets _outEvent. For a
  * synchronous message the caller waits up to 500 ms for that reply and then continues.
  */
+using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Runtime.CompilerServices;
 
@@ -37,21 +39,31 @@ namespace lantavel
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public bool DataCame(BaseMessageContainer dc)
         {
-            _dc = dc;
+            long ticket;
+            lock (_dc)
+            {
+                _dc.Enqueue(dc);
+                ticket = ++_posted;
+            }
             _signal.Set();
             if (dc.IsSync)
             {
-                // The wait result is ignored, so the method returns true even when the callback is
-                // still running after 500 ms.
-                _outEvent.WaitOne(500, false);
+                // Waits until the worker has handled this very message; a reply left by an earlier
+                // one only makes it look again. The result is ignored, so the method returns true
+                // even when the callback is still running after 500 ms.
+                DateTime end = DateTime.Now.AddMilliseconds(500);
+                while (Interlocked.Read(ref _done) < ticket && DateTime.Now < end)
+                    _outEvent.WaitOne(Math.Max(0, (int)(end - DateTime.Now).TotalMilliseconds), false);
             }
             return true;
         }
 
         /// <summary>
-        /// This is the single slot the caller writes and the worker reads after it is signalled.
+        /// The caller queues messages here and the worker takes them in order after it is
+        /// signalled; _posted and _done count the messages queued and handled.
         /// </summary>
-        BaseMessageContainer _dc;
+        Queue<BaseMessageContainer> _dc = new Queue<BaseMessageContainer>();
+        long _posted, _done;
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         private void innerThread()
@@ -62,14 +74,22 @@ namespace lantavel
                 // background thread it does not keep the process alive.
                 bool r = _signal.WaitOne(500, false);
 
-                if (r)
+                while (r)
                 {
+                    BaseMessageContainer dc;
+                    lock (_dc)
+                    {
+                        if (_dc.Count == 0)
+                            break;
+                        dc = _dc.Dequeue();
+                    }
                     if (del != null)
                     {
-                        del(this._dc._messCont);
+                        del(dc._messCont);
                     }
                     // This is set even when del is null, so a synchronous sender is not held for
                     // the full timeout.
+                    Interlocked.Increment(ref _done);
                     _outEvent.Set();
                 }
             }

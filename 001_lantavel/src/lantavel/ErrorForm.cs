@@ -27,11 +27,16 @@ namespace lantavel
 
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-      // Cancel the Closing event from closing the form.
-      e.Cancel = true;
+      // A user's close only hides the form; an application exit or a shutdown closes it.
+      if (e.CloseReason == CloseReason.UserClosing)
+      {
+        // Cancel the Closing event from closing the form.
+        e.Cancel = true;
 
-      // Call method to hide form.
-      this.Hide();
+        // Call method to hide form.
+        this.Hide();
+      }
+      base.OnFormClosing(e);
     }
 
     protected override void Dispose(bool disposing)

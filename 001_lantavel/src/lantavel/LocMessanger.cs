@@ -63,13 +63,14 @@ namespace lantavel
         void MessQue_QueNotEmpyEvent(MessContainer b)
         {
             // With no subscribers the message is dropped at this point and never raised again.
-            if (MessageOut2 != null)
+            var handler = MessageOut2;
+            if (handler != null)
             {
 
 
-                Delegate[] delegates = MessageOut2.GetInvocationList();
+                Delegate[] delegates = handler.GetInvocationList();
 
-                MessageOut2(b);
+                handler(b);
             }
         }
 

@@ -98,7 +98,8 @@ namespace lantavel
             catch { }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
+        // Synchronized, so two first calls cannot both open the file or drop a line.
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]
         public virtual void Log(String msg)
         {
             try

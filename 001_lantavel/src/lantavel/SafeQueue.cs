@@ -38,6 +38,8 @@ namespace lantavel
                 {
                     mListeners += value;
                 }
+                // Messages queued while nobody listened are delivered now.
+                mDataHere.Set();
             }
             remove
             {
@@ -91,7 +93,8 @@ namespace lantavel
                     lock (obj_lock_thread)
                     {
 
-                        while (mDataQue.Count > 0)
+                        // With no listener the messages stay queued and the worker waits again.
+                        while (mDataQue.Count > 0 && mListeners != null)
                         {
                             if (mListeners != null)
                             {
@@ -118,6 +121,7 @@ namespace lantavel
                             sdg="ToString() init error";
                         }
                     }
+                    BaseComm.AddStaticDiagMess(MessageLevel.Error, "SafeQueue: " + sdg + ": " + e.Message);
                 }
             }
 

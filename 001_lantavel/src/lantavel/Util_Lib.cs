@@ -152,8 +152,11 @@ namespace lantavel
 
             // The max and min tick sums are differenced and divided by the whole count, then
             // doubled. Example: maxima at ticks 10 and 30, minima at 20 and 40 give |40 - 60| / 4
-            // * 2 = 10 ticks. An empty list divides by zero here, since there is no count check as
-            // in CalcAverageAmplitude.
+            // * 2 = 10 ticks. An empty list gives a zero period, as CalcAverageAmplitude gives 0.
+            if (extremums.Count == 0)
+            {
+                return new TimeSpan(0);
+            }
             long vv = ((Math.Abs(max_ext_time - min_ext_time) / extremums.Count) * 2);
             TimeSpan sp = new TimeSpan(vv);
             return sp;
@@ -892,9 +895,11 @@ namespace lantavel
                             {
                                 if (Math.Abs(delta) > allowed_flux)
                                 {
-                                    if (curr_val < first_val)
+                                    // The mirror of a rising run for a maximum: the rise shows
+                                    // after the trough, and the result points back toward it.
+                                    if (curr_val > first_val)
                                     {
-                                        return index;
+                                        return index + 2;
                                     }
 
                                 }
@@ -905,7 +910,7 @@ namespace lantavel
                             {
                                 if (Math.Abs(delta) > allowed_flux)
                                 {
-                                    if (curr_val > first_val)
+                                    if (curr_val < first_val)
                                     {
                                         return index;
                                     }

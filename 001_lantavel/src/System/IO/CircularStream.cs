@@ -52,7 +52,8 @@ namespace System.IO
 
         public override bool CanSeek
         {
-            get { bool b = true; return b; }
+            // Position, Seek and SetLength are not supported.
+            get { bool b = false; return b; }
         }
 
         public override bool CanRead
@@ -111,7 +112,7 @@ namespace System.IO
         }
 
         /// <summary>
-        /// Seek and SetLength always throw; callers must not rely on CanSeek.
+        /// Seek and SetLength always throw, as CanSeek tells.
         /// </summary>
         public override long  Seek(long offset, SeekOrigin origin)
         {

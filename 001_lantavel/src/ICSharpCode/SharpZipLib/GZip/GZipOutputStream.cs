@@ -143,6 +143,12 @@ public override void Close()
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 public override void Finish()
         {
+            // Close calls Finish again after an explicit Finish; the footer is written only once.
+            if ( footerWritten_ )
+            {
+                return;
+            }
+            footerWritten_ = true;
             // Writing the header here covers a stream that never had a Write call, so an empty
             // input still gets a header before its footer.
             if ( !headerWritten_ )
@@ -229,6 +235,11 @@ private void WriteHeader()
         /// header in its lifetime.
         /// </summary>
         private bool headerWritten_ = false;
+
+        /// <summary>
+        /// Set by the first Finish, so a stream writes only one footer.
+        /// </summary>
+        private bool footerWritten_ = false;
         #endregion
     }
 }

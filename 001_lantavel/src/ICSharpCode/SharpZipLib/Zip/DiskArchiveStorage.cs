@@ -182,6 +182,13 @@ namespace ICSharpCode.SharpZipLib.Zip
                             }
                             catch
                             {
+                                // Only a name that another writer took in the meantime is worth
+                                // another try; any other failure, such as a folder that cannot be
+                                // written, goes to the caller.
+                                if (!File.Exists(newName))
+                                {
+                                    throw;
+                                }
                                 suffixSeed = DateTime.Now.Second;
                             }
                         }
