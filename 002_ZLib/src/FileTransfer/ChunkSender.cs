@@ -38,7 +38,7 @@ namespace FileTransfer
         bool sendSignaled = false; Channel channel;
         bool disposed = false;
 
-        FileTransfer2.ChunkReceiver receiver;
+        ChunkReceiver receiver;
         bool transferring = false;
 
         
@@ -50,7 +50,7 @@ namespace FileTransfer
         /// <param name="channel"></param>
         public ChunkSender(Channel channel)
         {
-            this.channel = channel; receiver = new FileTransfer2.ChunkReceiver(channel);
+            this.channel = channel; receiver = new ChunkReceiver(channel);
             senderThread = new Thread(SenderLoop);
             senderThread.IsBackground = true;
             senderThread.Start();
@@ -263,7 +263,7 @@ namespace FileTransfer
                       // valid.
                       chunk.FileData = buffer;
                       chunk.CurrentChunk = index;
-                      remaining = FileTransfer2.ChunkReceiver.EstimateRemainingTime(transferStart, currentDescriptor.TotalChanks, chunk.CurrentChunk);
+                      remaining = ChunkReceiver.EstimateRemainingTime(transferStart, currentDescriptor.TotalChanks, chunk.CurrentChunk);
                    
                       try
                       {

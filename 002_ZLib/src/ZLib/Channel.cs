@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using FileTransfer;
 using ReflectionInvocation;
-using TypeResolution2;
+using TypeResolution;
 
 namespace ZLib
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TypeResolution2
+namespace TypeResolution
 {
 	/*
 	 * Класс для реализации ресурсов на сервере
@@ -52,7 +52,7 @@ namespace TypeResolution2
 							return singleton;
 						}
 					}
-					resolvedType = TypeResolution.AssemblyTypeResolver.ResolveType(name);
+					resolvedType = AssemblyTypeResolver.ResolveType(name);
 					foreach (object singleton in ZLib.BaseComm.singletons)
 					{
 						singletonType = singleton.GetType();

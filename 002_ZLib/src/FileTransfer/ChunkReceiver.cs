@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 
 
-namespace FileTransfer2
+namespace FileTransfer
 {
 /// <summary>
 /// Rebuilds a received file from numbered chunks, checking each chunk's integrity and sequence
