@@ -13,7 +13,7 @@ namespace FileTransfer
 class ChunkReceiver
 {
 	private DateTime StartTime;
-	private int ToltalReceivedPreviousSeeions = 0;
+	private int chunksReceived = 0;
 
 	private ZLib.StreamContainer _StreamContainer = null;
 	private ZLib.ChunkDescriptor _ChunkDescriptor = null;
@@ -28,8 +28,7 @@ class ChunkReceiver
 
 	private string GenerateLocalName(string dname)
 	{
-		string name =  _Channel.GenerateLocalFileName(dname);
-		return name;
+		return _Channel.GenerateLocalFileName(dname);
 	}
 
 	public ZLib.ChunkContainerResponse ProcessChunk(ZLib.ChunkContainer cont)
@@ -51,7 +50,7 @@ class ChunkReceiver
 				// Uses the stream container from the current transfer, so a cancel before any
 				// first chunk has no container to use.
 				_Channel.GetFileTransfer().ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
-			    ToltalReceivedPreviousSeeions = 0;
+			    chunksReceived = 0;
 				try{
 					_StreamContainer.ContentStream.Close();
 				}
@@ -68,7 +67,7 @@ class ChunkReceiver
 			{
 				Res.OK = true;
 				_Channel.GetFileTransfer().ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_StreamContainer.FileName,new TimeSpan(0));
-				ToltalReceivedPreviousSeeions = 0;
+				chunksReceived = 0;
 				try{
 					_StreamContainer.ContentStream.Close();
 				}
@@ -82,7 +81,7 @@ class ChunkReceiver
 		        Res.OK = true;
 			if(cont.FirstChunk == true)
 			{
-			    ToltalReceivedPreviousSeeions = 0;
+			    chunksReceived = 0;
 			}
 			if(cont.SRC_OK() == false)
 			{
@@ -93,13 +92,13 @@ class ChunkReceiver
 		       	Res.OK = true;
 			// Counts chunks since the first one; chunks 0 and -1 are not checked, so chunk n must
 			// arrive as the n-th after chunk 0. A chunk out of sequence is not counted.
-			ToltalReceivedPreviousSeeions++;
+			chunksReceived++;
 			if(cont.CurrentChunk != 0 && cont.CurrentChunk != -1)
 			{
-				if(cont.CurrentChunk != ToltalReceivedPreviousSeeions)
+				if(cont.CurrentChunk != chunksReceived)
 		    		{
 					_Channel.Add_AsyncMessage(ZLib.MessageLevel.Error,"SEQ FAIL - Rec = " + cont.CurrentChunk);
-					ToltalReceivedPreviousSeeions--;
+					chunksReceived--;
 		    			// Res.OK stays true; the caller sees the sequence error only through the
 		    			// message.
 		    			Res.Message = "seq";
@@ -123,8 +122,8 @@ class ChunkReceiver
                 _StreamContainer.OpenFileStream(GenerateLocalName(_ChunkDescriptor.FileName));
 				// The counter is reset again after the check so the first chunk does not count
 				// toward the sequence.
-				ToltalReceivedPreviousSeeions = 0;
-				SetTimeCunsumed(ZLib.TransferAction.RX,ZLib.FileTransferStatus.started,0,_ChunkDescriptor.FileName,TimeSpan.MinValue);
+				chunksReceived = 0;
+				ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.started,0,_ChunkDescriptor.FileName,TimeSpan.MinValue);
 			}
 
 			TimeSpan ts = EstimateRemainingTime(StartTime,_ChunkDescriptor.TotalChanks,cont.CurrentChunk);
@@ -141,8 +140,8 @@ class ChunkReceiver
 				// It is not written to the file.
 				_StreamContainer.ContentStream.Flush();
 		    		_StreamContainer.ContentStream.Close();
-				ToltalReceivedPreviousSeeions = 0;
-				SetTimeCunsumed(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_ChunkDescriptor.FileName,TimeSpan.MinValue);
+				chunksReceived = 0;
+				ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.aborted,0,_ChunkDescriptor.FileName,TimeSpan.MinValue);
 				// We are done here.
 				return Res;
 			}
@@ -150,7 +149,7 @@ class ChunkReceiver
 			// Save the current chunk at the file
 				
     		_StreamContainer.ContentStream.Write(cont.FileData,0,cont.Length); 
-			SetTimeCunsumed(ZLib.TransferAction.RX,ZLib.FileTransferStatus.running,progress, _ChunkDescriptor.FileName, ts);
+			ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.running,progress, _ChunkDescriptor.FileName, ts);
 
 			// Special case for the last chunk
 			if((cont.CurrentChunk + 1 == _ChunkDescriptor.TotalChanks)
@@ -160,7 +159,7 @@ class ChunkReceiver
 				_StreamContainer.ContentStream.Position = 0;
 		    	_StreamContainer.ContentStream.Close();
 
-				SetTimeCunsumed(ZLib.TransferAction.RX,ZLib.FileTransferStatus.complete,100, _ChunkDescriptor.FileName, TimeSpan.MinValue);
+				ReportProgress(ZLib.TransferAction.RX,ZLib.FileTransferStatus.complete,100, _ChunkDescriptor.FileName, TimeSpan.MinValue);
 			}
 			
 		}
@@ -175,7 +174,7 @@ class ChunkReceiver
 
 	}
 
-	private void SetTimeCunsumed(ZLib.TransferAction thisDir,ZLib.FileTransferStatus sts, int progress, string fileName, TimeSpan elapsed)
+	private void ReportProgress(ZLib.TransferAction thisDir,ZLib.FileTransferStatus sts, int progress, string fileName, TimeSpan elapsed)
 	{
         if (_Channel._ClientFileData != null)
             _Channel._ClientFileData(thisDir, sts, progress, fileName, elapsed);
@@ -197,13 +196,8 @@ class ChunkReceiver
 				CurrentChunk = 1;
             TimeSpan t = DateTime.Now - start;
 			
-			long ma = (long)(t.Ticks * ((double)totalChunks/(double)CurrentChunk));
-			long mb = ma - t.Ticks;
-		    
-			
-			TimeSpan final = new TimeSpan(mb);
-
-			Res = final;
+			long totalTicks = (long)(t.Ticks * ((double)totalChunks/CurrentChunk));
+			Res = new TimeSpan(totalTicks - t.Ticks);
 		}
 		catch(Exception e)
 		{

@@ -55,10 +55,9 @@ namespace FileTransfer
             senderThread.IsBackground = true;
             senderThread.Start();
         }
-        public ChunkContainerResponse SendChunk(ChunkContainer d)
+        public ChunkContainerResponse ProcessChunk(ChunkContainer d)
         {
-            ChunkContainerResponse s = receiver.ProcessChunk(d);
-            return s;
+            return receiver.ProcessChunk(d);
         }
 
         /// <summary>
@@ -163,8 +162,7 @@ namespace FileTransfer
         [MethodImpl(MethodImplOptions.NoInlining)]
           public bool IsTransferring()
           {
-              bool s = transferring;
-              return s;
+              return transferring;
           }
 
 

@@ -15,7 +15,7 @@ namespace ZLib
 	/// </summary>
 	public class Channel : RawChannel
 	{
-		private MemoryStream memRxObjSize = new MemoryStream();
+		private MemoryStream rxObjBytes = new MemoryStream();
 		protected ObjContainer _RetObj;
 		private ObjContainer _RespObj; ///<последний принятый ответ; его ждёт SendSync
 
@@ -29,16 +29,16 @@ namespace ZLib
 		private TypeResolver typeResolver;
 		private Thread fSendThread;
 		protected SQueue InQue;
-		private SQueue fOutQueRz;
+		private SQueue delayedQueue;
 		protected AutoResetEvent _SendEvent;
-		private ChunkSender fZFO;
+		private ChunkSender fileTransfer;
 		private AutoResetEvent fOutQueAsync;
 		private bool _ClientConnectWithKeepAlive;
 		private short _ClientKeepConnectionAlivePeriodSec;
 		public ClientFileData _ClientFileData;
 		public LocFileNameGenDelegate LocFileNameGenCallBack;
-		private bool _FullObjReceived;
-		private Queue<byte> _FullObj;
+		private bool _RxObjSizeKnown;
+		private Queue<byte> _RxBytes;
 		private bool isInResponceProcessing;
 
 		/// <summary>
@@ -59,19 +59,19 @@ namespace ZLib
 			: base(Sock, parent)
 		{
 			InQue = new SQueue();
-			fOutQueRz = new SQueue();
+			delayedQueue = new SQueue();
 			_SendEvent = new AutoResetEvent(false);
 			fOutQueAsync = new AutoResetEvent(false);
 
 			_ClientConnectWithKeepAlive = false;
 			_ClientKeepConnectionAlivePeriodSec = 10;
 
-			_FullObjReceived = false;
-			_FullObj = new Queue<byte>();
+			_RxObjSizeKnown = false;
+			_RxBytes = new Queue<byte>();
 			isInResponceProcessing = false;
 
 			typeResolver = new TypeResolver();
-			fZFO = new ChunkSender(this);
+			fileTransfer = new ChunkSender(this);
 			// Основная задача этого потока - отправлять объекты из очереди.
 			StartSendingThreadChan();
 		}
@@ -84,7 +84,7 @@ namespace ZLib
 		/// <param name="stream_cont">Объект заголовка передачи потока</param>
 		public void SendStream(StreamContainer stream_cont)
 		{
-			fZFO.Enqueue(stream_cont);
+			fileTransfer.Enqueue(stream_cont);
 		}
 
 		/// <summary>
@@ -93,8 +93,7 @@ namespace ZLib
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ChunkSender GetFileTransfer()
 		{
-			var ret = fZFO;
-			return ret;
+			return fileTransfer;
 		}
 
 		/// <summary>
@@ -147,8 +146,7 @@ namespace ZLib
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				var ret = fZFO.IsTransferring();
-				return ret;
+				return fileTransfer.IsTransferring();
 			}
 		}
 
@@ -158,7 +156,7 @@ namespace ZLib
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AbortFileTransfer()
 		{
-			fZFO.AbortPending();
+			fileTransfer.AbortPending();
 			Add_AsyncMessage(MessageLevel.Warning, "Закрое соединение по требованию пользователя");
 		}
 		#endregion
@@ -187,7 +185,7 @@ namespace ZLib
 			{
 				// выжидание сигнала о появлении в очереди хоть одного объекта
 				_SendEvent.WaitOne(TimeToWait, false);
-				TimeToWait = fOutQueRz.Count > 0 ? 50 : 500;
+				TimeToWait = delayedQueue.Count > 0 ? 50 : 500;
 
 				// если очередь непустая - вытаскиваем из очереди и отправляем объект
 				while ((InQue.Count != 0) && (!SendThreadStop))
@@ -199,9 +197,9 @@ namespace ZLib
 
 				var curTime = DateTime.Now - startPriorityTime;
 				// вторая задачка - отправить отложенные сообщения
-				while ((fOutQueRz.Count != 0) && (!IsInResponceProcessing) && (curTime.TotalMilliseconds > 50))
+				while ((delayedQueue.Count != 0) && (!IsInResponceProcessing) && (curTime.TotalMilliseconds > 50))
 				{
-					var el = fOutQueRz.Dequeue();
+					var el = delayedQueue.Dequeue();
 					Channel_SendObjectInternal(el);
 				}
 			}
@@ -233,7 +231,7 @@ namespace ZLib
 			el.ToBeDelayed = IsInResponceProcessing;
 			if (el.ToBeDelayed)
 			{
-				fOutQueRz.Enqueue(el);
+				delayedQueue.Enqueue(el);
 			}
 			else
 			{
@@ -258,7 +256,7 @@ namespace ZLib
 
       if (el.ToBeDelayed)
       {
-        fOutQueRz.Enqueue(el);
+        delayedQueue.Enqueue(el);
       }
       else
       {
@@ -412,7 +410,7 @@ namespace ZLib
 				if (cont_node != null)
 				{
 					// обработка семейства объектов - контейнеров :
-          retVal = fZFO.SendChunk(cont_node);
+          retVal = fileTransfer.ProcessChunk(cont_node);
           return true;
 				}
 			}
@@ -436,8 +434,7 @@ namespace ZLib
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				bool ret = isInResponceProcessing;
-				return ret;
+				return isInResponceProcessing;
 			}
 		}
 
@@ -504,8 +501,7 @@ namespace ZLib
 						objcont.IsResponse = true;
 						objcont.ResponseID = _RetObj.RequestID;
 						objcont.WithAsync = _RetObj.WithAsync;
-						var el = objcont;
-						InQue.Enqueue(el);
+						InQue.Enqueue(objcont);
 						_SendEvent.Set();
 					}
 				}
@@ -560,7 +556,7 @@ namespace ZLib
 				outCont.ResponseRequired = false;
 				outCont.IsResponse = true;
 				outCont.ResponseID = _RetObj.RequestID;
-				((RpcObject)outCont.Obj).ErrMessage = "Входной объект неизвестен - " + rpcObj.ClassName +
+				retRpcObj.ErrMessage = "Входной объект неизвестен - " + rpcObj.ClassName +
 						". Проверьте, что на клиенте установлен обработчик SpcRpc. Необходимо наследование от ISpcRpc для объекта, методы которого вызываются удаленно.";
 				_RespObjReceivedEvent.Set();
 				Channel_SendObjectInternal(outCont);
@@ -695,9 +691,9 @@ namespace ZLib
 		protected override void RxReset()
 		{
 			rxObjSize = 0;
-			memRxObjSize = new MemoryStream();
-			_FullObjReceived = false;
-			_FullObj.Clear();
+			rxObjBytes = new MemoryStream();
+			_RxObjSizeKnown = false;
+			_RxBytes.Clear();
 		}
 
 		/// <summary>
@@ -708,39 +704,39 @@ namespace ZLib
 		{
 			foreach (var b in data)
 			{
-				_FullObj.Enqueue(b);
+				_RxBytes.Enqueue(b);
 			}
 			// один прием может содержать часть объекта или несколько объектов подряд
 			while (true)
 			{
-			if (_FullObj.Count < 4 && !_FullObjReceived)
+			if (_RxBytes.Count < 4 && !_RxObjSizeKnown)
 			{
 				return;
 			}
-			if (!_FullObjReceived)
+			if (!_RxObjSizeKnown)
 			{
 				var all = new byte[4];
 				for (var i = 0; i < 4; i++)
 				{
-					all[i] = _FullObj.Dequeue();
+					all[i] = _RxBytes.Dequeue();
 				}
 				rxObjSize = BitConverter.ToInt32(all, 0);
-				_FullObjReceived = true;
+				_RxObjSizeKnown = true;
 			}
-			if (_FullObj.Count < rxObjSize)
+			if (_RxBytes.Count < rxObjSize)
 			{
 				return;
 			}
 			for (var i = 0; i < rxObjSize; i++)
 			{
-				memRxObjSize.WriteByte(_FullObj.Dequeue());
+				rxObjBytes.WriteByte(_RxBytes.Dequeue());
 			}
-			memRxObjSize.Position = 0;
+			rxObjBytes.Position = 0;
 			var ser = BaseComm.CreateSerializer();
 			object ret = null;
 			try
 			{
-				ret = ser.Deserialize(memRxObjSize);
+				ret = ser.Deserialize(rxObjBytes);
 			}
 			catch (Exception e)
 			{
@@ -750,8 +746,8 @@ namespace ZLib
 			ObjectContainerReceived();
 			// байты следующего объекта остаются в очереди
 			rxObjSize = 0;
-			memRxObjSize = new MemoryStream();
-			_FullObjReceived = false;
+			rxObjBytes = new MemoryStream();
+			_RxObjSizeKnown = false;
 			}
 		}
 
