@@ -150,13 +150,11 @@ namespace ZLib
         {
             // The base class makes no channel at all. A subclass that does not override this
             // returns null, and the caller then hits a NullReferenceException on first use.
-            Channel ch = null;
-            return ch;
+            return null;
         }
         virtual protected Channel CreateChannel(TcpClient ClientSocket)
         {
-            Channel ch = null;
-            return ch;
+            return null;
         }
 
         #region API Methods
@@ -182,9 +180,7 @@ namespace ZLib
         /// </summary>
         public static byte[] SerilizeObject(object obj)
         {
-            var serializer = CreateSerializer();
-            var res = serializer.Seriaize(obj);
-            return res;
+            return CreateSerializer().Seriaize(obj);
         }
 
         /// <summary>
@@ -192,9 +188,7 @@ namespace ZLib
         /// </summary>
         public static object DeSerializeToObject(byte[] barr)
         {
-            BaseSerial serializer = CreateSerializer();
-            var res = serializer.Deserialize(barr);
-            return res;
+            return CreateSerializer().Deserialize(barr);
         }
         /// <summary>
         /// Tests if your object can be serialized and deserialized
@@ -360,9 +354,7 @@ namespace ZLib
         {
             // Returns whatever the sync messenger reports about accepting the message. The
             // condition for refusing it is decided in SyncMessangerEx.
-            var added = syncMessenger.AddMessage(ClientID, action, mess);
-            return added;
-
+            return syncMessenger.AddMessage(ClientID, action, mess);
         }
         #endregion
 
@@ -383,8 +375,7 @@ namespace ZLib
                 // With no handler attached, a request that expects data back gets null as its
                 // reply.
                 if (dataRx == null) return null;
-                var result = dataRx(ClientID, obj, rxreq);
-                return result;
+                return dataRx(ClientID, obj, rxreq);
             }
         }
         #endregion
@@ -401,8 +392,7 @@ namespace ZLib
                 // GetEntryAssembly returns null when there is no managed entry point, for example
                 // under some hosts. In that case this getter throws.
                 string location = System.Reflection.Assembly.GetEntryAssembly().Location;
-                var directory = System.IO.Path.GetDirectoryName(location);
-                return directory;
+                return System.IO.Path.GetDirectoryName(location);
             }
         }
 

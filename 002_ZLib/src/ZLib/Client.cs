@@ -129,11 +129,9 @@ namespace ZLib
 
         #region Internal properties
         /// <summary>
-        /// The new keyword hides BaseComm.CreateSerializer inside Client. Within this class that
-        /// name returns the credentials object, not a serializer, and it is the first thing sent on
-        /// a new socket.
+        /// The credentials object, the first thing sent on a new socket.
         /// </summary>
-        internal new ConnRequestObject CreateSerializer()
+        internal ConnRequestObject GetConnectRequest()
         {
             return connRequest;
         }
@@ -207,9 +205,7 @@ namespace ZLib
         /// <returns>Returns transparent proxy of object. Casting to specific interface is possible on this object.</returns>
         public object CreateProxy(Type ObjectToProxyType)
         {
-            var d = new RpcProxy(ObjectToProxyType, this);
-            var proxy = d.GetTransparentProxy();
-            return proxy;
+            return new RpcProxy(ObjectToProxyType, this).GetTransparentProxy();
 
         }
         /// <summary>
@@ -251,8 +247,7 @@ namespace ZLib
             // Connecting by hand resets the counter so that earlier failed auto-reconnects do not
             // use up the limit.
             reconnectAttempts = 0;
-            var s = TryConnect();
-            return s;
+            return TryConnect();
         }
         /// <summary>
         /// Method for acquiring new Async Channel.
@@ -298,11 +293,8 @@ namespace ZLib
                     // are sent. It gives the channel time to set up, presumably so the first
                     // message is not lost.
                     Thread.Sleep(100);
-                    _ClientHandler.Send(CreateSerializer());
-                    // The cast assumes every channel made by CreateChannel comes from RawChannel.
-                    // A different channel type throws InvalidCastException here, which the catch
-                    // below turns into a failed connect.
-                    var processConnected = ((RawChannel)_ClientHandler).WaitConnectProcess();
+                    _ClientHandler.Send(GetConnectRequest());
+                    var processConnected = _ClientHandler.WaitConnectProcess();
                     if (processConnected)
                     {
                         // SSLChannel is tested before AsyncChannel, presumably because it is the
@@ -364,8 +356,7 @@ namespace ZLib
         {
             get
             {
-                bool s = _ClientHandler != null && _ClientHandler.ChannelConnected;
-                return s;
+                return _ClientHandler != null && _ClientHandler.ChannelConnected;
             }
         }
         /// <summary>

@@ -65,8 +65,7 @@ namespace ZLib
         public override object Deserialize(Stream s)
         {
             BinaryFormatter formater = new BinaryFormatter();
-            object obj = formater.Deserialize(s);
-            return obj;
+            return formater.Deserialize(s);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -74,8 +73,7 @@ namespace ZLib
         {
             MemoryStream memoryStream = new MemoryStream(data);
             BinaryFormatter formater = new BinaryFormatter();
-            object obj = formater.Deserialize(memoryStream);
-            return obj;
+            return formater.Deserialize(memoryStream);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -92,8 +90,7 @@ namespace ZLib
             BinaryFormatter formater = new BinaryFormatter();
             formater.Serialize(memoryStream, graph);
             memoryStream.Position = 0;
-            byte[] data = memoryStream.ToArray();
-            return data;
+            return memoryStream.ToArray();
         }
     }
 
