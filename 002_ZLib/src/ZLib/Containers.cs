@@ -11,8 +11,7 @@ namespace ZLib
         public object Tag;
         public override string ToString()
         {
-            string retVal = Message + ":" + int_mess.ToString();
-            return retVal;
+            return Message + ":" + int_mess.ToString();
         }
     }
 
@@ -28,9 +27,7 @@ namespace ZLib
         public object Tag;
         public override string ToString()
         {
-            string retVal = _MessClass.ToString() + ":" + Message;
-
-            return retVal;
+            return _MessClass.ToString() + ":" + Message;
         }
     }
 
@@ -132,8 +129,7 @@ namespace ZLib
         }
         public bool SRC_OK() {
             Crc16Ccitt crc16 = new Crc16Ccitt(Crc16Ccitt.InitialCrcValue.Zeros);
-            bool retVal= crc16.ComputeChecksum(FileData) == Crc;
-            return retVal;
+            return crc16.ComputeChecksum(FileData) == Crc;
         }
     }
 

@@ -85,21 +85,21 @@ remove
 				return;
 			fileInfoHandler(act, ClientID, stat, Percent, FileName, TimeLeft);
 		}
-		internal bool ValidateLogin(object from, object to)
+		internal bool ValidateLogin(object user, object password)
 		{
 			if (loginHandler == null)
 			{
 				AddAsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(9698));
 				return false;
 			}
-			return loginHandler(from, to);
+			return loginHandler(user, password);
 		}
 		
-		bool useP = false;
+		bool usePassword = false;
 		public bool UsePasswordForClients
 		{
-			get { return useP; }
-			set { useP = value; }
+			get { return usePassword; }
+			set { usePassword = value; }
 		}
 		bool _Started;
 		
@@ -129,8 +129,7 @@ remove
 		{
 			List<Channel> chs;
 			lock (clients) chs = new List<Channel>(clients.Values);
-			Channel[] channels = chs.ToArray();
-			return channels;
+			return chs.ToArray();
 		}
 
 
@@ -193,15 +192,13 @@ remove
 		}
 		public object Get(int ClientID, string Name)
 		{
-			object obj = GetClient(ClientID).Get(Name);
-			return obj;
+			return GetClient(ClientID).Get(Name);
 		}
 
 
 		protected override Channel CreateChannel(TcpClient ClientSocket)
 		{
-			Channel Ch = new Channel(ClientSocket, this);
-			return Ch;
+			return new Channel(ClientSocket, this);
 		}
 
 		public static void ShowLicense()
