@@ -20,8 +20,8 @@ namespace ZLib
 		protected override Channel CreateChannel()
 		{
 			AsyncChannel asyncChannel = new AsyncChannel(this);
-            asyncChannel.ConnectionTimeout = ConnectionTimeout;
-            return(asyncChannel);
+			asyncChannel.ConnectionTimeout = ConnectionTimeout;
+			return asyncChannel;
 		}
 
 		public async Task<bool> ConnectASync()
@@ -42,8 +42,7 @@ namespace ZLib
 		{
 			try
 			{
-				var task = await((AsyncChannel)this._ClientHandler).SendASync(obj);
-                return task;
+				return await ((AsyncChannel)this._ClientHandler).SendASync(obj);
 			}
 			catch(System.Exception ex)
 			{

@@ -21,36 +21,36 @@ namespace ZLib
 			authenticated = new AutoResetEvent(false);
 		}
 
-      protected override void PrepareSystemAfterConnection()
-{
-RemoteCertificateValidationCallback validationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
-AsyncCallback authCallback = new AsyncCallback(OnAuthenticated);
-bool leaveOpen = false;
+		protected override void PrepareSystemAfterConnection()
+		{
+			RemoteCertificateValidationCallback validationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
+			AsyncCallback authCallback = new AsyncCallback(OnAuthenticated);
+			bool leaveOpen = false;
 
-NetworkStream nt = ClientSocket.GetStream();
-if (IsServer)
-{
-SSLServer server = _parent as SSLServer;
-  _NetworkStream = new SslStream(nt, leaveOpen);
-   (_NetworkStream as SslStream).BeginAuthenticateAsServer(server.ServerCert, server.ClientCertificateRequired, server.SslProtocols, server.CheckCertifcateRevocation, authCallback, _NetworkStream);
-}
-else
-{
-	_NetworkStream = new SslStream(nt, leaveOpen, validationCallback);
-	SSLClient cl = _parent as SSLClient;
-	(_NetworkStream as SslStream).BeginAuthenticateAsClient(cl.Host, null, cl.SslProtocols, cl.CheckCertificateRevocation, authCallback, _NetworkStream);
-}
-   // A peer that never finishes the handshake is dropped after ConnectionTimeout.
-   if (!authenticated.WaitOne(ConnectionTimeout, false))
-   {
-      if (IsServer) Close();
-      throw new TimeoutException();
-   }
-}
+			NetworkStream nt = ClientSocket.GetStream();
+			if (IsServer)
+			{
+				SSLServer server = _parent as SSLServer;
+				_NetworkStream = new SslStream(nt, leaveOpen);
+				(_NetworkStream as SslStream).BeginAuthenticateAsServer(server.ServerCert, server.ClientCertificateRequired, server.SslProtocols, server.CheckCertificateRevocation, authCallback, _NetworkStream);
+			}
+			else
+			{
+				_NetworkStream = new SslStream(nt, leaveOpen, validationCallback);
+				SSLClient cl = _parent as SSLClient;
+				(_NetworkStream as SslStream).BeginAuthenticateAsClient(cl.Host, null, cl.SslProtocols, cl.CheckCertificateRevocation, authCallback, _NetworkStream);
+			}
+			// A peer that never finishes the handshake is dropped after ConnectionTimeout.
+			if (!authenticated.WaitOne(ConnectionTimeout, false))
+			{
+				if (IsServer) Close();
+				throw new TimeoutException();
+			}
+		}
 		bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors policyErrors)
 		{
 			bool trusted = (policyErrors & ~SslPolicyErrors.RemoteCertificateChainErrors) == SslPolicyErrors.None;
-			if ((policyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+			if ((policyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
 			{
 
 				foreach (X509ChainStatus s in chain.ChainStatus)
@@ -60,7 +60,7 @@ else
 					{
 						SSLClient sslc = _parent as SSLClient;
 
-						if (s.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot)
+						if (s.Status == X509ChainStatusFlags.UntrustedRoot)
 						{
 							if (!sslc.IgnoreUntrustedRoot)
 							{
@@ -85,16 +85,15 @@ else
 
 		void OnAuthenticated(System.IAsyncResult result)
 		{
-			SslStream NwStr = null;
-			Exception e;
+			SslStream sslStream = null;
 			try
 			{
-				NwStr = (SslStream)_NetworkStream;
+				sslStream = (SslStream)_NetworkStream;
 
 				if (IsServer)
-				NwStr.EndAuthenticateAsServer(result);
+					sslStream.EndAuthenticateAsServer(result);
 				else
-				NwStr.EndAuthenticateAsClient(result);
+					sslStream.EndAuthenticateAsClient(result);
 
 			}
 			catch (ObjectDisposedException)
@@ -103,12 +102,11 @@ else
 
 			catch (Exception ex)
 			{
-				e = ex;
-				if (NwStr != null)
+				if (sslStream != null)
 				{
-					NwStr.Dispose();
-					NwStr = null;
-					Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10588) + e.Message);
+					sslStream.Dispose();
+					sslStream = null;
+					Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10588) + ex.Message);
 				}
 			}
 			authenticated.Set();
@@ -121,8 +119,7 @@ else
 			}
 			catch (Exception ex)
 			{
-				e = ex;
-				Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10654) + e.Message);
+				Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.GetString(10654) + ex.Message);
 			}
 
 		}

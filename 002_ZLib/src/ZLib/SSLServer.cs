@@ -19,7 +19,7 @@ namespace ZLib
         public X509Certificate ServerCert { get; set; }
         public bool ClientCertificateRequired { get; set; }
         public SslProtocols SslProtocols { get; set; }
-        public bool CheckCertifcateRevocation { get; set; }
+        public bool CheckCertificateRevocation { get; set; }
 
         protected override Channel CreateChannel(TcpClient ClientSocket)
         {
