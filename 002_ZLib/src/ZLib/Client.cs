@@ -34,7 +34,7 @@ namespace ZLib
         protected Channel _ClientHandler = null;
         bool isConnecting = false;
         private string host = StringLookup.Messages.GetString(5014);
-        private int port = 1111;
+        private int port = Config.PORT_NUM;
         #endregion
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace ZLib
         {
             return connRequest;
         }
-        private int connectionTimeout = 10000;
+        private int connectionTimeout = Config.CONNNECT_TIMEOUT;
         #endregion
 
         /// <summary>

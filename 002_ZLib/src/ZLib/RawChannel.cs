@@ -54,7 +54,7 @@ namespace ZLib
             _ClientID = BaseComm.random.Next();
 
             ClientSocket.SendBufferSize = 65536;
-            ClientSocket.SendTimeout = 20000;
+            ClientSocket.SendTimeout = Config.SEND_TIMEOUT;
             ClientSocket.ReceiveTimeout = 20000;
             ClientSocket.ReceiveBufferSize = 65536;
             _DataBuffer = new Byte[ClientSocket.ReceiveBufferSize];
@@ -113,7 +113,7 @@ namespace ZLib
             ClientSocket.BeginConnect(host, port, new AsyncCallback(SocketConnected), this);
             // After ten seconds the method gives up waiting and returns _connectDone, which is
             // still false unless the callback already ran.
-            bool signalise = _ConnectThreadEvent.WaitOne(10000, false);
+            bool signalise = _ConnectThreadEvent.WaitOne(Config.CONNNECT_TIMEOUT, false);
             if (!signalise) Add_AsyncMessage(MessageLevel.Error, StringLookup.Messages.UIKKu3Vv8(5592));
             return _connectDone;
         }

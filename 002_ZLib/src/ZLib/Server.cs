@@ -10,7 +10,7 @@ namespace ZLib
 	{
 		
 		TcpListener listener;
-		int Port = 1111;
+		int Port = Config.PORT_NUM;
 		Loging loginHandler;
 		ServerFileData fileInfoHandler;
 public event Loging LoginEvent
@@ -42,7 +42,7 @@ remove
 		
 		internal static LicenseNotice.LicenseMessage license = new LicenseNotice.LicenseMessage(StringLookup.Messages.GetString(10390));
 
-		public Server() : this(1111)
+		public Server() : this(Config.PORT_NUM)
 		{
 
 		}
@@ -230,7 +230,7 @@ remove
 				TcpListener tcpListener = (TcpListener)result.AsyncState;
 				client = tcpListener.EndAcceptTcpClient(result);
 				client.ReceiveBufferSize = 65536;
-				client.SendTimeout = 20000;
+				client.SendTimeout = Config.SEND_TIMEOUT;
 				client.ReceiveTimeout = client.SendTimeout;
 				client.SendBufferSize = 65536;
 				tcpListener.BeginAcceptTcpClient(new AsyncCallback(OnClientAccepted), tcpListener);
