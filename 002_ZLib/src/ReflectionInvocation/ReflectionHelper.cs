@@ -17,8 +17,7 @@ namespace ReflectionInvocation
 		public static object CreateAndInvoke(Type type, string methodName, object[] args, out string error)
 		{
 			object instance = Activator.CreateInstance(type);
-			object result = ReflectionHelper.InvokeMethod(instance, methodName, args, out error);
-			return result;
+			return InvokeMethod(instance, methodName, args, out error);
 		}
 
 		/// <summary>

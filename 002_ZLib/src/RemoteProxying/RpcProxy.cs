@@ -25,13 +25,11 @@ namespace RemoteProxying
 			IMethodCallMessage call = (IMethodCallMessage) msg;
 			IConstructionCallMessage construction = msg as IConstructionCallMessage;
 			object[] args;
-			object declaringTypeName = null;
 			string methodName;
 			ZLib.RpcObject request;
 			ZLib.RpcObject response;
 			RemoteExceptions.RemoteCallException callException;
 			object returnValue;
-			Type returnType;
 			IMessage result;
 
 			if (construction != null)
@@ -45,7 +43,6 @@ namespace RemoteProxying
 			try
 			{
 
-				declaringTypeName = call.MethodBase.DeclaringType.FullName;
 				methodName = call.MethodName;
 
 				request = CreateRpcObject(proxiedType, methodName, args);
@@ -72,8 +69,6 @@ namespace RemoteProxying
 				returnValue = response.OutObject;
 				args = response.Args;
 
-				returnType = ((MethodInfo) call.MethodBase).ReturnType;
-
 				result = new ReturnMessage(returnValue, args, args.Length, call.LogicalCallContext, call);
 			}
 			catch (TargetInvocationException invocationException)
@@ -92,8 +87,7 @@ namespace RemoteProxying
 			rpc.ClassName = type.AssemblyQualifiedName;
 			rpc.MethodName = methodName;
 			rpc.Args = args;
-			ZLib.RpcObject result = rpc;
-			return result;
+			return rpc;
 		}
 	}
 }

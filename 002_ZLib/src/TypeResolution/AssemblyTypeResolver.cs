@@ -28,8 +28,7 @@ namespace TypeResolution {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsGenericTypeName(string typeName)
         {
-            bool isGeneric = !(typeName.IndexOf('`') == -1);
-            return isGeneric;
+            return typeName.IndexOf('`') != -1;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -156,22 +155,22 @@ namespace TypeResolution {
                 throw new Exception("Error loading assembly for generic type: " + genericAssemblyName);
             }
 
-            Type[] array = list.ToArray();
+            Type[] arguments = list.ToArray();
             // The generic definition is looked up by its base name plus the count of parsed
             // arguments, for example "System.Collections.Generic.List`1".
-            string genericTypeName = baseName + "`" + array.Length.ToString();
+            string genericTypeName = baseName + "`" + arguments.Length.ToString();
             Type genericDefinition = genericAssembly.GetType(genericTypeName);
             if (genericDefinition == null)
             {
                 throw new Exception("Error getting type for generic type: " + genericTypeName);
             }
 
-            result = genericDefinition.MakeGenericType(array);
+            result = genericDefinition.MakeGenericType(arguments);
 
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                throw new Exception("An error occurred resolving generic type: '" + ex2.Message);
+                throw new Exception("An error occurred resolving generic type: '" + ex.Message);
             }
 
             return result;
@@ -223,7 +222,7 @@ namespace TypeResolution {
             lock (typeof(Dictionary<string, System.Reflection.Assembly>))
             {
 
-            string text = "";
+            string errors = "";
             // The cache key is the short name exactly as passed in, so "System" and " System" are
             // cached as separate entries.
             if (assemblyCache.ContainsKey(aName))
@@ -244,42 +243,42 @@ namespace TypeResolution {
                 }
             }
 
-            System.Reflection.Assembly assembly2 = null;
+            System.Reflection.Assembly loaded = null;
 
 
             try
             {
-                assembly2 = System.Reflection.Assembly.Load(aName);
-                if (assembly2 != null)
+                loaded = System.Reflection.Assembly.Load(aName);
+                if (loaded != null)
                 {
-                    assemblyCache.Add(aName, assembly2);
-                    return assembly2;
+                    assemblyCache.Add(aName, loaded);
+                    return loaded;
                 }
             }
             catch (Exception ex)
             {
-                // A failure here is recorded and the search goes on; the text appears in the final
+                // A failure here is recorded and the search goes on; the errors appear in the final
                 // exception only if every later step also fails.
-                text = text + "Assembly Load LastChance err: " + ex.Message + " aName: " + aName + "\r\n";
+                errors = errors + "Assembly Load LastChance err: " + ex.Message + " aName: " + aName + "\r\n";
             }
 
-            AssemblyName[] array = null;
+            AssemblyName[] references = null;
 
 
             try
             {
-                array = System.Reflection.Assembly.GetExecutingAssembly().GetReferencedAssemblies();
+                references = System.Reflection.Assembly.GetExecutingAssembly().GetReferencedAssemblies();
                 // The referenced-assembly lists of the executing, entry and calling assemblies are
                 // scanned in that order; any exception in one scan skips only that scan.
-                foreach (AssemblyName assemblyName in array)
+                foreach (AssemblyName executingReference in references)
                 {
-                    if (assemblyName.Name == aName)
+                    if (executingReference.Name == aName)
                     {
-                        assembly2 = System.Reflection.Assembly.Load(aName);
-                        if (assembly2 != null)
+                        loaded = System.Reflection.Assembly.Load(aName);
+                        if (loaded != null)
                         {
-                            assemblyCache.Add(aName, assembly2);
-                            return assembly2;
+                            assemblyCache.Add(aName, loaded);
+                            return loaded;
                         }
                     }
                 }
@@ -294,16 +293,16 @@ namespace TypeResolution {
                 // GetEntryAssembly can return null, for example when hosted by unmanaged code; the
                 // exception this causes is swallowed and the search moves on.
                 System.Reflection.Assembly entryAssembly = System.Reflection.Assembly.GetEntryAssembly();
-                array = entryAssembly.GetReferencedAssemblies();
-                foreach (AssemblyName assemblyName2 in array)
+                references = entryAssembly.GetReferencedAssemblies();
+                foreach (AssemblyName entryReference in references)
                 {
-                    if (assemblyName2.Name == aName)
+                    if (entryReference.Name == aName)
                     {
-                        assembly2 = System.Reflection.Assembly.Load(aName);
-                        if (assembly2 != null)
+                        loaded = System.Reflection.Assembly.Load(aName);
+                        if (loaded != null)
                         {
-                            assemblyCache.Add(aName, assembly2);
-                            return assembly2;
+                            assemblyCache.Add(aName, loaded);
+                            return loaded;
                         }
                     }
                 }
@@ -315,17 +314,17 @@ namespace TypeResolution {
 
             try
             {
-                array = System.Reflection.Assembly.GetCallingAssembly().GetReferencedAssemblies();
-                foreach (AssemblyName assemblyName3 in array)
+                references = System.Reflection.Assembly.GetCallingAssembly().GetReferencedAssemblies();
+                foreach (AssemblyName callingReference in references)
                 {
 
-                    if (assemblyName3.Name == aName)
+                    if (callingReference.Name == aName)
                     {
-                        assembly2 = System.Reflection.Assembly.Load(aName);
-                        if (assembly2 != null)
+                        loaded = System.Reflection.Assembly.Load(aName);
+                        if (loaded != null)
                         {
-                            assemblyCache.Add(aName, assembly2);
-                            return assembly2;
+                            assemblyCache.Add(aName, loaded);
+                            return loaded;
                         }
                     }
                 }
@@ -337,11 +336,11 @@ namespace TypeResolution {
 
             try
             {
-                assembly2 = System.Reflection.Assembly.LoadWithPartialName(aName);
-                if (assembly2 != null)
+                loaded = System.Reflection.Assembly.LoadWithPartialName(aName);
+                if (loaded != null)
                 {
-                    assemblyCache.Add(aName, assembly2);
-                    return assembly2;
+                    assemblyCache.Add(aName, loaded);
+                    return loaded;
                 }
             }
             catch
@@ -353,11 +352,11 @@ namespace TypeResolution {
             string dllPath = GetExecutingDirectory() + "\\" + aName + ".dll";
             try
             {
-                assembly2 = LoadAssemblyFromFile(dllPath);
-                if (assembly2 != null)
+                loaded = LoadAssemblyFromFile(dllPath);
+                if (loaded != null)
                 {
-                    assemblyCache.Add(aName, assembly2);
-                    return assembly2;
+                    assemblyCache.Add(aName, loaded);
+                    return loaded;
                 }
             }
             catch
@@ -366,11 +365,11 @@ namespace TypeResolution {
 
             try
             {
-                assembly2 = System.Reflection.Assembly.LoadFile(dllPath);
-                if (assembly2 != null)
+                loaded = System.Reflection.Assembly.LoadFile(dllPath);
+                if (loaded != null)
                 {
-                    assemblyCache.Add(aName, assembly2);
-                    return assembly2;
+                    assemblyCache.Add(aName, loaded);
+                    return loaded;
                 }
             }
             catch
@@ -380,33 +379,33 @@ namespace TypeResolution {
             try
             {
                 string exePath = GetExecutingDirectory() + "\\" + aName + ".exe";
-                assembly2 = LoadAssemblyFromFile(exePath);
-                if (assembly2 != null)
+                loaded = LoadAssemblyFromFile(exePath);
+                if (loaded != null)
                 {
-                    assemblyCache.Add(aName, assembly2);
-                    return assembly2;
+                    assemblyCache.Add(aName, loaded);
+                    return loaded;
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                text = text + "Assembly Load3 err: " + ex2.Message + " aName: " + aName + "\r\n";
+                errors = errors + "Assembly Load3 err: " + ex.Message + " aName: " + aName + "\r\n";
             }
 
             // As a last step the name is compared with this assembly's own short name before the
             // search gives up.
-            assembly2 = System.Reflection.Assembly.GetExecutingAssembly();
-            string executingName = assembly2.FullName;
+            loaded = System.Reflection.Assembly.GetExecutingAssembly();
+            string executingName = loaded.FullName;
             int commaIndex = executingName.IndexOf(',');
             executingName = executingName.Substring(0, commaIndex).Trim();
             if (executingName == aName)
             {
-                assemblyCache.Add(aName, assembly2);
-                return assembly2;
+                assemblyCache.Add(aName, loaded);
+                return loaded;
             }
 
             // The message holds only the failures recorded above; exceptions swallowed in the
             // other steps are not reported.
-            throw new Exception("Could not locate assembly for class: " + aName + " err msg: " + text);
+            throw new Exception("Could not locate assembly for class: " + aName + " err msg: " + errors);
 
             }
         }
@@ -414,10 +413,7 @@ namespace TypeResolution {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static System.Reflection.Assembly LoadAssemblyFromFile(string filePath)
         {
-            System.Reflection.Assembly result = null;
-
-            result = System.Reflection.Assembly.LoadFile(filePath);
-            return result;
+            return System.Reflection.Assembly.LoadFile(filePath);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -425,8 +421,7 @@ namespace TypeResolution {
         {
             System.Reflection.Module[] modules = System.Reflection.Assembly.GetExecutingAssembly().GetModules();
             // The first module's path gives the folder that the .dll and .exe fallbacks search.
-            string directoryName = Path.GetDirectoryName(modules[0].FullyQualifiedName);
-            return directoryName;
+            return Path.GetDirectoryName(modules[0].FullyQualifiedName);
         }
     }
 }
