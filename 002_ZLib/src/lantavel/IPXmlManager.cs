@@ -43,11 +43,11 @@ namespace lantavel
 			Value = (bool)XMLBase.Restore(parent_xn, Name);
 			XmlNode res = parent_xn.SelectSingleNode(Name);
 			XmlAttribute at = res.Attributes["Addr"];
-			string addr = at.Value.ToString();
+			string addr = at.Value;
             Address = Int32.Parse(addr);
 		
 			at = res.Attributes["Bit"];
-            BitNumber = Int32.Parse(at.Value.ToString());
+            BitNumber = Int32.Parse(at.Value);
 			return res;
 		}		
 
@@ -98,7 +98,7 @@ namespace lantavel
             }
 			XmlNode res = parent_xn.SelectSingleNode(Name);
 			XmlAttribute at = res.Attributes["Addr"];
-			string addr = at.Value.ToString();
+			string addr = at.Value;
             Address = Int32.Parse(addr);
 			return res;
 		}	

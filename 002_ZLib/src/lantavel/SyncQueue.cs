@@ -74,13 +74,9 @@ namespace lantavel
                     // Returns false on timeout, but the item stays queued and may still be handled
                     // later.
                     signaled = this.itemProcessed.WaitOne(this.sendTimeout,false);
-                    bool result = signaled;
-                    return result;
+                    return signaled;
                 }
                 catch
-                {
-                }
-                finally
                 {
                 }
             }

@@ -74,9 +74,9 @@ namespace lantavel
       {
         // _Period is read on every pass, so a change to Period takes effect at the next wait. A
         // false result means the time ran out and a tick is due; true means Stop signalled.
-        bool ReturnValue = StopEvent.WaitOne(_Period, false);
+        bool stopSignalled = StopEvent.WaitOne(_Period, false);
 
-        if (!ReturnValue) // // true if the event received, so false means period has expired           
+        if (!stopSignalled)
         {
           Tick();
         }

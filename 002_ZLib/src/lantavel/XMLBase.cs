@@ -162,9 +162,9 @@ namespace lantavel
 			}
 
 			XmlAttribute xa = xn.Attributes["Type"];
-			string Type  = xa.Value.ToString();
+			string Type  = xa.Value;
 			
-			string val = xn.Attributes["val"].Value.ToString();
+			string val = xn.Attributes["val"].Value;
 			// A stored string whose text is exactly "NULL" comes back as null too.
 			if(val == "NULL")
 			{
@@ -174,16 +174,13 @@ namespace lantavel
 			switch(Type)
             {
              case "System.TimeSpan":
-                long b = long.Parse(val);
-                TimeSpan t = new TimeSpan(b);
-                return t;
+                return new TimeSpan(long.Parse(val));
 
              case "System.DateTime":
                 // The "o" format does not depend on the culture, so the current culture does not
                 // change the result; RoundtripKind gives back the Kind that "o" saved.
                 var culture = CultureInfo.CurrentCulture;
-                DateTime dt2 = DateTime.ParseExact(val, "o", culture, DateTimeStyles.RoundtripKind);
-                return dt2;
+                return DateTime.ParseExact(val, "o", culture, DateTimeStyles.RoundtripKind);
 
              case "System.Boolean":
                 return Boolean.Parse(val);
