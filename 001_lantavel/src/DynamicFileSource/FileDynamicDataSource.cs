@@ -15,13 +15,12 @@ namespace DynamicFileSource
 
         public Stream GetSource(ZipEntry entry, string name)
         {
-            Stream stream = (Stream)null;
+            Stream stream = null;
             if (name != null)
             {
                 stream = File.OpenRead(name);
             }
-            Stream result = stream;
-            return result;
+            return stream;
         }
     }
 }

@@ -18,8 +18,7 @@ namespace StaticFileSource
 
         public Stream GetSource()
         {
-            Stream result = File.OpenRead(this.fileName);
-            return result;
+            return File.OpenRead(this.fileName);
         }
     }
 }

@@ -42,15 +42,15 @@ namespace lantavel
 
             // A max is reported when the long average rises above the short one after a min. With
             // Factor 10 the windows are 10 and 5 samples.
-            bool go1 = lastExt == ExtremType.min && _LongAvgObj.Average > _ShortAvgObj.Average;
-            if (go1)
+            bool maxReached = lastExt == ExtremType.min && _LongAvgObj.Average > _ShortAvgObj.Average;
+            if (maxReached)
             {
                 lastExt = ExtremType.max;
                 ext = lastExt;
                 return true;
             }
-            bool go2 = lastExt == ExtremType.max && _LongAvgObj.Average < _ShortAvgObj.Average;
-            if (go2)
+            bool minReached = lastExt == ExtremType.max && _LongAvgObj.Average < _ShortAvgObj.Average;
+            if (minReached)
             {
                 lastExt = ExtremType.min;
                 ext = lastExt;

@@ -63,7 +63,7 @@ namespace lantavel
             // to 500 ms, so three slow subscribers can hold the sender about 1.5 s.
             foreach (DelegWrapper dw in _DelWraps)
             {
-                bool r = dw.DataCame(dc);
+                dw.DataCame(dc);
             }
         }
 

@@ -15,11 +15,11 @@ namespace lantavel
 
         public event MessDel MessageOut
         {
-            [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]add { MessageOut2 += value; }
-            [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]remove { MessageOut2 -= value; }
+            [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]add { messageOut += value; }
+            [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.Synchronized)]remove { messageOut -= value; }
         }
 
-        MessDel MessageOut2;
+        MessDel messageOut;
 
 
         string nm;
@@ -63,13 +63,9 @@ namespace lantavel
         void MessQue_QueNotEmpyEvent(MessContainer b)
         {
             // With no subscribers the message is dropped at this point and never raised again.
-            var handler = MessageOut2;
+            var handler = messageOut;
             if (handler != null)
             {
-
-
-                Delegate[] delegates = handler.GetInvocationList();
-
                 handler(b);
             }
         }
@@ -107,8 +103,7 @@ namespace lantavel
 
        public override string ToString()
         {
-            string txt = "Name: " + Name;
-            return txt;
+            return "Name: " + Name;
         }
 
 

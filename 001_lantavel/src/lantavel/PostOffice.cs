@@ -51,7 +51,6 @@ namespace lantavel
        public static void AddMessager(LocMessanger m)
        {
            messenger lm = new messenger(){msn= m};
-           lm.msn = m;
            // Registration is append-only with no duplicate check, so a sender added twice is
            // forwarded each message twice.
            MessengerCont.Add(lm);
