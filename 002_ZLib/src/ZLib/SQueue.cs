@@ -17,8 +17,7 @@ namespace ZLib
          Monitor.Enter(this);
          try {
 			  // Dequeue on an empty queue throws; the finally still releases the monitor.
-			  ObjContainer r=osQue.Dequeue();
-         return r;
+			  return osQue.Dequeue();
          } finally {
          Monitor.Exit(this);
          }
