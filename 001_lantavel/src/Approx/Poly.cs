@@ -146,8 +146,7 @@ namespace Approx{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private double TestFunction(double X)
 		{
-			double result = Math.Sin(X)-2*Math.Cos(X);
-			return result;
+			return Math.Sin(X)-2*Math.Cos(X);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

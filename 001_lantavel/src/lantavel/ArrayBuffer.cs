@@ -72,8 +72,7 @@ namespace lantavel
 
     public override string ToString()
     {
-      string result = obj.Count.ToString();
-      return result;
+      return obj.Count.ToString();
     }
 
     public ArrayBuffer()

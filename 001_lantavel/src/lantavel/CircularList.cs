@@ -34,8 +34,7 @@ namespace lantavel
         {
             get
             {
-                int result = idx;
-                return result;
+                return idx;
             }
         }
 
@@ -47,8 +46,7 @@ namespace lantavel
         {
             get
             {
-                T result = this.items[this.idx];
-                return result;
+                return this.items[this.idx];
             }
             set
             {
@@ -63,8 +61,7 @@ namespace lantavel
                 // Before the first wrap, only the slots below idx hold data; after it, all slots
                 // do. For example, with capacity 3, four writes followed by Next leave idx at 1
                 // and Count at 3.
-                int result = this.loaded ? this.items.Length : this.idx;
-                return result;
+                return this.loaded ? this.items.Length : this.idx;
             }
         }
 
@@ -73,8 +70,7 @@ namespace lantavel
 
             get
             {
-                int result = this.items.Length;
-                return result;
+                return this.items.Length;
             }
         }
 
@@ -86,8 +82,7 @@ namespace lantavel
             get
             {
                 this.RangeCheck(index);
-                T result = this.items[index];
-                return result;
+                return this.items[index];
             }
             set
             {
@@ -136,21 +131,18 @@ namespace lantavel
 
         public IEnumerator<T> GetEnumerator()
         {
-            IEnumerator<T> result = (IEnumerator<T>)this;
-            return result;
+            return this;
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
-            IEnumerator result = (IEnumerator)this;
-            return result;
+            return this;
         }
 
         public T Current
         {
             get
             {
-                T result = this[this.enumIdx];
-                return result;
+                return this[this.enumIdx];
             }
         }
         public void Dispose()
@@ -163,8 +155,7 @@ namespace lantavel
         {
             get
             {
-                object result = this[this.enumIdx];
-                return result;
+                return this[this.enumIdx];
             }
         }
 

@@ -60,8 +60,7 @@ namespace lantavel
              {
                  if (cur is T)
                  {
-                     T tc = (T)cur;
-                     return tc;
+                     return (T)cur;
                  }
              }
 
@@ -99,8 +98,7 @@ namespace lantavel
             {
                 if (cur is T)
                 {
-                    T tc = (T)cur;
-                    return tc;
+                    return (T)cur;
                 }
             }
 
@@ -111,8 +109,7 @@ namespace lantavel
         {
             List<Control> cl_list = new List<Control>();
             _GetControlsUp<T>(ctl, cl_list);
-            Control[] rv = cl_list.ToArray();
-            return rv;
+            return cl_list.ToArray();
         }
 
         /// <summary>

@@ -60,8 +60,7 @@ namespace lantavel
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public virtual DataCont Clone()
         {
-            DataCont res = (DataCont)this.MemberwiseClone();
-            return res;
+            return (DataCont)this.MemberwiseClone();
         }
 
 

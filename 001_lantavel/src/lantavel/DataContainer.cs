@@ -35,8 +35,7 @@ namespace lantavel
     }
     public BaseDataContainer Clone()
     {
-      BaseDataContainer Result = (BaseDataContainer) MemberwiseClone();
-      return Result;
+      return (BaseDataContainer) MemberwiseClone();
     }
     public BaseDataContainer(DateTime dt, double ask, double bid, double low, double high, double volume)
     {
@@ -51,8 +50,7 @@ namespace lantavel
     public override string ToString()
     {
       // "F5" prints five decimals, so 1.2345678 becomes "1.23457"; only ask is shown.
-      string res = ask.ToString("F5");
-      return res;
+      return ask.ToString("F5");
     }
   }
   [Serializable]

@@ -82,9 +82,7 @@ public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> lis
             // Continuing the example, a distance of 5 over a midpoint of (100 + 109) / 2 = 104.5
             // gives about 4.78. A zero midpoint makes the double division give infinity or NaN
             // instead of throwing.
-            double p = distance / middlePointDevation * 100;
-
-            return p;
+            return distance / middlePointDevation * 100;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -92,9 +90,7 @@ public double CalcDeviation(List<ProfitDataTempCont> data) {
             List<OutDataCont> list_points_above = new List<OutDataCont>();
             List<OutDataCont> list_points_below = new List<OutDataCont>();
                         
-            double p = CalcDeviation(data, list_points_above, list_points_below);
-
-            return p;
+            return CalcDeviation(data, list_points_above, list_points_below);
         }
     }
 

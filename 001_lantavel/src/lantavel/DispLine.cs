@@ -23,23 +23,20 @@ namespace lantavel
             ts = Point_x - line_start;
             double PointToX = ts.TotalSeconds;
             double yy = LineY_0 + kx * PointToX;
-            double distance = yy - Point_y;
-            return distance;
+            return yy - Point_y;
         }
 
         public static bool IsAbove(DateTime Point_x, double Point_y, DateTime line_start, double LineY, DateTime line_end, double LineY1)
         {
             double dist = DistanceToLine(Point_x, Point_y, line_start, LineY, line_end, LineY1);
             // A negative distance means the point lies above the line.
-            bool above = dist < 0;
-            return above;
+            return dist < 0;
         }
 
         public bool IsAboveCenterLine(DateTime Point_x, double Point_y)
         {
             // The center line runs from CenterLineY at start to CenterLineY1 at end.
-            bool b = IsAbove(Point_x, Point_y, start, CenterLineY, end, CenterLineY1); 
-            return b;
+            return IsAbove(Point_x, Point_y, start, CenterLineY, end, CenterLineY1);
         }
 
     }

@@ -21,8 +21,7 @@ namespace lantavel
         {
             get
             {
-                double a = y_top - y_bottom;
-                return a;
+                return y_top - y_bottom;
             }
         }
 
@@ -61,16 +60,14 @@ namespace lantavel
             bool isDown = IsAbove(x, y, start, y_bottom + dif, end, y1_bottom + dif);
             // Inside means not above the top line and strictly above the bottom line, so a point
             // on the bottom line is excluded.
-            bool isTunnel = !(isUp) && (isDown);
-            return isTunnel;
+            return !isUp && isDown;
         }
 
         public bool IsInside(DateTime x, double y)
         {
             bool isUp = IsAbove(x, y, start, y_top, end, y1_top);
             bool isDown = IsAbove(x, y, start, y_bottom, end, y1_bottom);
-            bool isTunnel = !(isUp) && (isDown);
-            return isTunnel;
+            return !isUp && isDown;
         }
 
         public double distance_to_top(DateTime Point_x, double y)

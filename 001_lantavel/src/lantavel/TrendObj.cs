@@ -21,9 +21,8 @@ namespace lantavel
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public override BaseOutObject Clone()
         {
-            TrendObj res = new TrendObj() { State = State, Strength = Strength, _TFrame = this._TFrame, 
+            return new TrendObj() { State = State, Strength = Strength, _TFrame = this._TFrame, 
                 JustChanged = this.JustChanged, Length = Length, Symbol = this.Symbol };
-            return res;
         }
 
         [MethodImplAttribute(MethodImplOptions.NoInlining)]

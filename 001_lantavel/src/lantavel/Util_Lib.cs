@@ -158,8 +158,7 @@ namespace lantavel
                 return new TimeSpan(0);
             }
             long vv = ((Math.Abs(max_ext_time - min_ext_time) / extremums.Count) * 2);
-            TimeSpan sp = new TimeSpan(vv);
-            return sp;
+            return new TimeSpan(vv);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -747,8 +746,7 @@ namespace lantavel
         {
 
             // Anchors on the last element of the data.
-            double[] res = ExtendArray(tr_op, Data, Data.Count - 1, index_back, index_forwrd_in_the_future);
-            return res;
+            return ExtendArray(tr_op, Data, Data.Count - 1, index_back, index_forwrd_in_the_future);
         }
 
 
@@ -792,8 +790,7 @@ namespace lantavel
             int index_back = (int)(ts_time_back.Ticks / ts_1.Ticks);
             int index_forwrd_in_the_future = (int)(ts_time_in_the_future.Ticks / ts_1.Ticks);
 
-            double[] res = ExtendArray(tr_op, Data, index_back, index_forwrd_in_the_future);
-            return res;
+            return ExtendArray(tr_op, Data, index_back, index_forwrd_in_the_future);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -940,16 +937,14 @@ namespace lantavel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetFirstExtremumBack(ExtremType et, List<BaseDataContainer> Data, double Tolerance)
         {
-            int res = GetFirstExtremumBack(et, TradeOpEx.BUY, Data, Data.Count - 1, Tolerance);
-            return res;
+            return GetFirstExtremumBack(et, TradeOpEx.BUY, Data, Data.Count - 1, Tolerance);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetFirstExtremumBack_EX(List<BaseDataContainer> Data, out ExtremType et, double Tolerance)
         {
-            int res = GetFirstExtremumBack_EX(Data, Data.Count - 1, out et, Tolerance);
-            return res;
+            return GetFirstExtremumBack_EX(Data, Data.Count - 1, out et, Tolerance);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1080,8 +1075,7 @@ namespace lantavel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetFirstExtremumBack(ExtremType et, TradeOpEx tr_op, List<BaseDataContainer> Data, double Tolerance)
         {
-            int res = GetFirstExtremumBack(et, tr_op, Data, Data.Count - 1, Tolerance);
-            return res;
+            return GetFirstExtremumBack(et, tr_op, Data, Data.Count - 1, Tolerance);
         }
 
 
@@ -1133,8 +1127,7 @@ namespace lantavel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetFirstExtremumForward(ExtremType et, List<BaseDataContainer> Data, int startIndex, int EndIndex, double Tolerance)
         {
-            int res = GetFirstExtremumForward(et, TradeOpEx.BUY, Data, startIndex, EndIndex, Tolerance);
-            return res;
+            return GetFirstExtremumForward(et, TradeOpEx.BUY, Data, startIndex, EndIndex, Tolerance);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1221,8 +1214,7 @@ namespace lantavel
 
             // The spread of the middle 90 percent of asks, so that outliers at either end are left
             // out.
-            double res = Math.Abs(y_min - y_max);
-            return res;
+            return Math.Abs(y_min - y_max);
 
         }
 

@@ -45,8 +45,7 @@ namespace System.IO
             get
             {
                 // Reports the buffer's current fill, not its capacity.
-                long l = _buffer.Size;
-                return l;
+                return _buffer.Size;
             }
         }
 
@@ -70,14 +69,12 @@ namespace System.IO
 
         public byte[] GetBuffer()
         {
-            byte[] barr = _buffer.GetBuffer();
-            return barr;
+            return _buffer.GetBuffer();
         }
 
         public byte[] ToArray()
         {
-            byte[] barr = _buffer.ToArray();
-            return barr;
+            return _buffer.ToArray();
         }
 
         #region Stream Members
@@ -101,14 +98,12 @@ namespace System.IO
 
         public override int  Read(byte[] buffer, int offset, int count)
         {
-            Int32 i = _buffer.Get(buffer, offset, count);
-            return i;
+            return _buffer.Get(buffer, offset, count);
         }
 
         public override int  ReadByte()
         {
-            Int32 i = _buffer.Get();
-            return i;
+            return _buffer.Get();
         }
 
         /// <summary>

@@ -107,8 +107,7 @@ namespace ICSharpCode.SharpZipLib.Zip
             File.Copy(this.fileName, this.temporaryName, true);
             this.temporaryStream = (Stream)new FileStream(
             this.temporaryName, FileMode.Open, FileAccess.ReadWrite);
-            Stream result = this.temporaryStream;
-            return result;
+            return this.temporaryStream;
         }
 
         public override Stream OpenForDirectUpdate(Stream current)
