@@ -39,14 +39,14 @@ namespace lantavel
         /// <summary>
         /// Used 5 as default
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public FixedCircularBuffer() : this(c_DefaultCapacity) { }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public FixedCircularBuffer() : this(c_DefaultCapacity) { }
 
         ///<summary>
         ///Used specified capacity
         ///</summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public FixedCircularBuffer(int capacity)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public FixedCircularBuffer(int capacity)
         {
             // No check is made on capacity, and a negative value makes the array allocation throw.
             _capacity = capacity;
@@ -62,8 +62,8 @@ public FixedCircularBuffer(int capacity)
         /// </summary>
         public bool IsEmpty
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-get
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
             { return Count == 0; }
         }
 
@@ -72,8 +72,8 @@ get
         /// </summary>
         public bool IsFull
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-get
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
             { return Count == Capacity; }
         }
 
@@ -82,8 +82,8 @@ get
         /// </summary>
         public int Count
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-get
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
             { return _size; }
         }
 
@@ -92,8 +92,8 @@ get
         /// </summary>
         public int Capacity
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-get
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
             { return _capacity; }
         }
 
@@ -102,8 +102,8 @@ get
         /// </summary>
         public bool IsReadOnly
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-get
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
             { return false; }
         }
 
@@ -111,8 +111,8 @@ get
         /// Add an item to the buffer
         /// </summary>
         /// <param name="item"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public void Add(T item)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Add(T item)
         {
             // When the buffer is full, the new item replaces the one in the slot at _tail and
             // _size is left unchanged, so Count never exceeds Capacity.
@@ -152,8 +152,8 @@ public void Add(T item)
         /// <summary>
         /// Get the next item from the buffer
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public T Get()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Get()
         {
             // Calling Get on an empty buffer throws InvalidOperationException instead of returning
             // default(T).
@@ -179,8 +179,8 @@ public T Get()
             return dequeued;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public T Peek(int index)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Peek(int index)
         {
             // index is a raw array position, not an offset from _tail. Values outside 0 to
             // Capacity - 1 throw IndexOutOfRangeException, and a cleared or unwritten slot returns
@@ -188,8 +188,8 @@ public T Peek(int index)
             return buffer[index];
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public void Clear()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Clear()
         {
             // A fresh array releases every stored reference at once, and resetting the indices and
             // the size returns the buffer to its constructed state.
@@ -199,24 +199,24 @@ public void Clear()
             _size = 0;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public bool Contains(T item)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Contains(T item)
         {
             // LINQ Contains searches every array slot, including slots never written or already
             // read, which hold default(T).
             return buffer.Contains(item);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public IEnumerator GetEnumerator()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEnumerator GetEnumerator()
         {
             // Items come out in array-slot order, not insertion order. Every slot equal to
             // default(T) is filtered out, so a stored null or 0 is skipped as well.
             return (from item in buffer where !object.Equals(item, default(T)) select item).GetEnumerator();
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-IEnumerator IEnumerable.GetEnumerator()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
         }        

@@ -36,7 +36,7 @@ namespace System.IO
 
         public int Capacity
         {
-            get { int i = _buffer.Capacity; return i; }
+            get { return _buffer.Capacity; }
             set { _buffer.Capacity = value; }
         }
 
@@ -52,17 +52,17 @@ namespace System.IO
         public override bool CanSeek
         {
             // Position, Seek and SetLength are not supported.
-            get { bool b = false; return b; }
+            get { return false; }
         }
 
         public override bool CanRead
         {
-            get { bool b = true; return b; }
+            get { return true; }
         }
 
         public override bool CanWrite
         {
-            get { bool b = true; return b; }
+            get { return true; }
         }
 
         #endregion
