@@ -20,14 +20,14 @@ namespace CommonObjects
             {
 
                 T[] result = new T[Size];
-                double compressionRatio = (double)InpArray.Length / (double)Size;
+                double compressionRatio = (double)InpArray.Length / Size;
 
                 for (int i = 0; i < Size; i++)
                 {
                     // For input length 3 and Size 6 the ratio is 0.5, so slots 0 to 5 read indices
                     // 0, 0, 1, 1, 2, 2; because i stays below Size, i times the ratio stays below
                     // the input length.
-                    int source = (int)((double)(i) * compressionRatio);
+                    int source = (int)(i * compressionRatio);
                     result[i] = InpArray[source];
                 }
                 return result;

@@ -93,10 +93,9 @@ namespace lantavel
 
         public void Next()
         {
-            int next;
-            this.idx = next = this.idx + 1;
+            this.idx++;
             // Wrapping to slot 0 marks the buffer as full, and it stays full until Clear.
-            if (next == this.items.Length)
+            if (this.idx == this.items.Length)
             {
                 this.idx = 0;
                 this.loaded = true;
@@ -167,13 +166,11 @@ namespace lantavel
         {
             this.enumIdx++;
             bool hasMore = this.enumIdx < this.Count;
-            bool result;
             if (!hasMore)
             {
                 this.Reset();
             }
-            result = hasMore;
-            return result;
+            return hasMore;
         }
 
         public void Reset()

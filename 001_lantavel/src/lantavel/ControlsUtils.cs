@@ -102,7 +102,7 @@ namespace lantavel
                 }
             }
 
-            return default(T); ;
+            return default(T);
         }
 
         public static Control[] GetControlsUp<T>(Control ctl)

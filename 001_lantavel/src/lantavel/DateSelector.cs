@@ -113,8 +113,7 @@ namespace lantavel
         {
             CultureInfo ci = CultureInfo.CreateSpecificCulture("ru-RU");
             Calendar cal = ci.Calendar;
-            int _week = cal.GetWeekOfYear(date, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek);
-            return _week; // week might contain 52, 53, or 1
+            return cal.GetWeekOfYear(date, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek); // week might contain 52, 53, or 1
         }
     }
 }
