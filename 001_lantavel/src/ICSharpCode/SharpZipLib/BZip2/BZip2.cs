@@ -22,8 +22,8 @@ namespace ICSharpCode.SharpZipLib.BZip2
 		/// </summary>
 		/// <param name="inStream">The readable stream containing data to decompress.</param>
 		/// <param name="outStream">The output stream to receive the decompressed data.</param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public static void Decompress(Stream inStream, Stream outStream)
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void Decompress(Stream inStream, Stream outStream)
 		{
 			// Both null checks run before any stream is read or disposed, so a null argument
 			// leaves the other stream untouched and open.
@@ -60,8 +60,8 @@ public static void Decompress(Stream inStream, Stream outStream)
 		/// <param name="blockSize">The block size to use.</param>
 		/// <remarks>Valid block sizes are in range 1..9, with 1 giving the lowest 
 		/// compression and 9 the highest.</remarks>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public static void Compress(Stream inStream, Stream outStream, int blockSize)
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void Compress(Stream inStream, Stream outStream, int blockSize)
 		{
 			if ( inStream == null ) {
 				throw new ArgumentNullException(c.UWFeKZ1pHUIgrbC4DC.q8tOrrTfr(14130));
@@ -89,8 +89,8 @@ public static void Compress(Stream inStream, Stream outStream, int blockSize)
 		/// The private constructor means the class, which has only static methods, cannot be
 		/// instantiated.
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-private BZip2()
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private BZip2()
 		{
 		}
 	}

@@ -48,8 +48,8 @@ namespace ICSharpCode.SharpZipLib.GZip
         /// <param name="baseOutputStream">
 		/// The stream to read data (to be compressed) from
 		/// </param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public GZipOutputStream(Stream baseOutputStream) :
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GZipOutputStream(Stream baseOutputStream) :
             this(baseOutputStream, 4096)
         {
         }
@@ -74,8 +74,8 @@ public GZipOutputStream(Stream baseOutputStream) :
 		/// Level specified is not supported.
 		/// </exception>
         /// <see cref="ICSharpCode.SharpZipLib.Zip.Compression.Deflater"/>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public void SetLevel(int level)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetLevel(int level)
         {
             // Only the lower bound, Deflater.BEST_SPEED, is checked here, and any upper limit is
             // left to deflater_.SetLevel.
@@ -91,8 +91,8 @@ public void SetLevel(int level)
         /// Get the current compression level.
         /// </summary>
         /// <returns>The current compression level.</returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public int GetLevel()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetLevel()
 		{
 			return deflater_.GetLevel();
 		}
@@ -104,8 +104,8 @@ public int GetLevel()
         /// <param name="buffer">Buffer to write</param>
         /// <param name="offset">Offset of first byte in buffer</param>
         /// <param name="count">Number of bytes to write</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public override void Write(byte[] buffer, int offset, int count)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Write(byte[] buffer, int offset, int count)
         {
             // The header must come before the first compressed byte on the base stream, so it is
             // written before the data reaches the base class.
@@ -123,8 +123,8 @@ public override void Write(byte[] buffer, int offset, int count)
         /// Writes remaining compressed output data to the output stream 
         /// and closes it.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public override void Close()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Close()
         {
             // The finally block closes the base stream when IsStreamOwner is set, even if Finish
             // throws. Otherwise the caller keeps the base stream and must close it.
@@ -140,8 +140,8 @@ public override void Close()
         /// <summary>
         /// Finish compression and write any footer information required to stream
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public override void Finish()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Finish()
         {
             // Close calls Finish again after an explicit Finish; the footer is written only once.
             if ( footerWritten_ )
@@ -183,8 +183,8 @@ public override void Finish()
         #endregion
 
         #region Support Routines
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-private void WriteHeader()
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void WriteHeader()
         {
             // The flag is set before anything is written, and Write and Finish test it too, so the
             // header is written at most once.

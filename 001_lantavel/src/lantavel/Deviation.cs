@@ -13,8 +13,8 @@ namespace lantavel
 {
     public class Deviation
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> list_points_above, List<OutDataCont> list_points_below)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> list_points_above, List<OutDataCont> list_points_below)
         {
             // A null series or one with fewer than 10 points returns -1 and adds nothing to the
             // lists.
@@ -36,8 +36,8 @@ public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> lis
             {
                 double v_calc = y_first + ratio * (x_first + i);
                 // V1 is read as the point's high and V2 as its low.
-                double v_high = (double)data[i].V1;
-                double v_low = (double)data[i].V2;
+                double v_high = data[i].V1;
+                double v_low = data[i].V2;
 
                 double dist_calc_high = Math.Abs(v_calc - v_high);
                 double dist_calc_low = Math.Abs(v_calc - v_low);
@@ -85,8 +85,8 @@ public double CalcDeviation(List<ProfitDataTempCont> data, List<OutDataCont> lis
             return distance / middlePointDevation * 100;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public double CalcDeviation(List<ProfitDataTempCont> data) {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public double CalcDeviation(List<ProfitDataTempCont> data) {
             List<OutDataCont> list_points_above = new List<OutDataCont>();
             List<OutDataCont> list_points_below = new List<OutDataCont>();
                         
@@ -120,8 +120,8 @@ namespace lantavel
 {
     class OutDataComparer : System.Collections.Generic.IComparer<OutDataCont>
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-public int Compare(OutDataCont x, OutDataCont y)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int Compare(OutDataCont x, OutDataCont y)
         {
             // Larger distances compare as smaller, so the sort is descending by Distance and index
             // 0 holds the farthest point.
