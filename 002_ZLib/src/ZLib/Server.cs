@@ -13,27 +13,29 @@ namespace ZLib
 		int Port = Config.PORT_NUM;
 		Loging loginHandler;
 		ServerFileData fileInfoHandler;
-public event Loging LoginEvent
+		public event Loging LoginEvent
 		{
-add
-{
-			loginHandler = (Loging)Delegate.Combine(loginHandler, value);
-}
-remove
-{
-			loginHandler = (Loging)Delegate.Remove(loginHandler, value);
-}		}
+			add
+			{
+				loginHandler = (Loging)Delegate.Combine(loginHandler, value);
+			}
+			remove
+			{
+				loginHandler = (Loging)Delegate.Remove(loginHandler, value);
+			}
+		}
 
-public event ServerFileData FileInfo
+		public event ServerFileData FileInfo
 		{
-add
-{
-			fileInfoHandler = (ServerFileData)Delegate.Combine(fileInfoHandler, value);
-}
-remove
-{
-			fileInfoHandler = (ServerFileData)Delegate.Remove(fileInfoHandler, value);
-}		}
+			add
+			{
+				fileInfoHandler = (ServerFileData)Delegate.Combine(fileInfoHandler, value);
+			}
+			remove
+			{
+				fileInfoHandler = (ServerFileData)Delegate.Remove(fileInfoHandler, value);
+			}
+		}
 
 
 
