@@ -137,15 +137,15 @@ namespace lantavel
         {
             long max_ext_time = 0;
             long min_ext_time = 0;
-            foreach (var VARIABLE in extremums)
+            foreach (var ext in extremums)
             {
-                if (VARIABLE._et == ExtremType.max)
+                if (ext._et == ExtremType.max)
                 {
-                    max_ext_time += VARIABLE._dt.Ticks;
+                    max_ext_time += ext._dt.Ticks;
                 }
                 else
                 {
-                    min_ext_time += VARIABLE._dt.Ticks;
+                    min_ext_time += ext._dt.Ticks;
                 }
 
             }
@@ -157,8 +157,7 @@ namespace lantavel
             {
                 return new TimeSpan(0);
             }
-            long vv = ((Math.Abs(max_ext_time - min_ext_time) / extremums.Count) * 2);
-            return new TimeSpan(vv);
+            return new TimeSpan((Math.Abs(max_ext_time - min_ext_time) / extremums.Count) * 2);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -173,15 +172,15 @@ namespace lantavel
             {
                 return 0;
             }
-            foreach (var VARIABLE in extremums)
+            foreach (var ext in extremums)
             {
-                if (VARIABLE._et == ExtremType.max)
+                if (ext._et == ExtremType.max)
                 {
-                    max_sum += VARIABLE.Val;
+                    max_sum += ext.Val;
                 }
                 else
                 {
-                    min_sum += VARIABLE.Val;
+                    min_sum += ext.Val;
                 }
 
             }
@@ -189,8 +188,7 @@ namespace lantavel
             // The max sum minus the min sum, divided by half the count, is the average
             // peak-to-trough height when maxima and minima are balanced. Example: maxima 1.3 and
             // 1.5, minima 1.1 and 1.2 give (2.8 - 2.3) / 2 = 0.25.
-            var result = (max_sum - min_sum) / half_size;
-            return (result);
+            return (max_sum - min_sum) / half_size;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -198,11 +196,11 @@ namespace lantavel
         {
             // Only the ask is copied; bid is dropped.
             List<SimpleDataContainer> list_out = new List<SimpleDataContainer>();
-            foreach (var VARIABLE in dc)
+            foreach (var bar in dc)
             {
                 SimpleDataContainer sdc = new SimpleDataContainer();
-                sdc.dt = VARIABLE.dt;
-                sdc.value = VARIABLE.ask;
+                sdc.dt = bar.dt;
+                sdc.value = bar.ask;
                 list_out.Add(sdc);
             }
 
@@ -264,8 +262,8 @@ namespace lantavel
                         dw_count++;
                     }
                 }
-                bool res = up_count == dw_count;
-                if (res == false)
+                bool balanced = up_count == dw_count;
+                if (!balanced)
                 {
                     for (int i = ext_list.Count - 1; i >= 0; i--)
                     {
@@ -315,9 +313,9 @@ namespace lantavel
             {
                 MaxPointsToProcess = StartIndex;
             }
-            foreach (var VARIABLE in _data)
+            foreach (var bar in _data)
             {
-                prices[ii++] = VARIABLE.ask;
+                prices[ii++] = bar.ask;
             }
 
             macd = new double[_data.Count];
@@ -359,9 +357,9 @@ namespace lantavel
                     int ii = 0;
 
                     ii = 0;
-                    foreach (var VARIABLE in _data)
+                    foreach (var bar in _data)
                     {
-                        prices[ii++] = VARIABLE.ask;
+                        prices[ii++] = bar.ask;
                 	}
 
 
@@ -402,9 +400,9 @@ namespace lantavel
 
             double[] prices = new double[_data.Count];
             int ii = 0;
-            foreach (var VARIABLE in _data)
+            foreach (var bar in _data)
             {
-                prices[ii++] = VARIABLE.ask;
+                prices[ii++] = bar.ask;
             }
 
 
@@ -438,9 +436,9 @@ namespace lantavel
 
             double[] prices = new double[_data.Count];
             int ii = 0;
-            foreach (var VARIABLE in _data)
+            foreach (var bar in _data)
             {
-                prices[ii++] = VARIABLE.ask;
+                prices[ii++] = bar.ask;
             }
 
 
@@ -472,9 +470,9 @@ namespace lantavel
 
             double[] prices = new double[_data.Count];
             int ii = 0;
-            foreach (var VARIABLE in _data)
+            foreach (var bar in _data)
             {
-                prices[ii++] = VARIABLE.ask;
+                prices[ii++] = bar.ask;
             }
 
 
@@ -1257,10 +1255,10 @@ namespace lantavel
             double[] high_prices = new double[_data.Count];
             double[] low_prices = new double[_data.Count];
             int counter = 0;
-            foreach (var VARIABLE in _data)
+            foreach (var bar in _data)
             {
-                high_prices[counter] = VARIABLE.high;
-                low_prices[counter] = VARIABLE.low;
+                high_prices[counter] = bar.high;
+                low_prices[counter] = bar.low;
                 counter++;
 
             }
