@@ -36,7 +36,6 @@ namespace ICSharpCode.SharpZipLib.Zip
 
         public override Stream GetTemporaryOutput()
         {
-            Stream result;
             // A later call derives a new unique name next to the previous temporary file. The
             // first call uses a system temp file, which Path.GetTempFileName creates empty, so
             // OpenWrite finds it.
@@ -50,8 +49,7 @@ namespace ICSharpCode.SharpZipLib.Zip
                 this.temporaryName = Path.GetTempFileName();
                 this.temporaryStream = File.OpenWrite(this.temporaryName);
             }
-            result = temporaryStream;
-            return result;
+            return temporaryStream;
         }
 
         public override Stream ConvertTemporaryToFinal()
@@ -59,7 +57,6 @@ namespace ICSharpCode.SharpZipLib.Zip
             Stream result;
             string moveTempName;
             bool newFileCreated;
-            Stream output;
             if (this.temporaryStream == null)
             {
                 throw new ZipException("No temporary stream has been created");
@@ -93,8 +90,7 @@ namespace ICSharpCode.SharpZipLib.Zip
                 }
                 throw;
             }
-            output = result;
-            return output;
+            return result;
         }
 
         public override Stream MakeTemporaryCopy(Stream stream)
@@ -105,7 +101,7 @@ namespace ICSharpCode.SharpZipLib.Zip
             // Overwrite is needed because GetTempFileName has already created an empty file under
             // this name.
             File.Copy(this.fileName, this.temporaryName, true);
-            this.temporaryStream = (Stream)new FileStream(
+            this.temporaryStream = new FileStream(
             this.temporaryName, FileMode.Open, FileAccess.ReadWrite);
             return this.temporaryStream;
         }
@@ -113,7 +109,6 @@ namespace ICSharpCode.SharpZipLib.Zip
         public override Stream OpenForDirectUpdate(Stream current)
         {
             Stream result;
-            Stream output;
             // A writable current stream is reused as is; a read-only one is closed and the
             // original is reopened for reading and writing.
             if (current == null || !current.CanWrite)
@@ -122,15 +117,14 @@ namespace ICSharpCode.SharpZipLib.Zip
                 {
                     current.Close();
                 }
-                result = (Stream)new FileStream(this.fileName, FileMode.Open,
+                result = new FileStream(this.fileName, FileMode.Open,
                 FileAccess.ReadWrite);
             }
             else
             {
                 result = current;
             }
-            output = result;
-            return output;
+            return result;
         }
 
         public override void Dispose()
@@ -154,8 +148,7 @@ namespace ICSharpCode.SharpZipLib.Zip
             int suffixSeed;
             string newName;
             FileStream stream;
-            string output;
-            result = (string)null;
+            result = null;
             if (original == null)
             {
                 result = Path.GetTempFileName();
@@ -167,7 +160,7 @@ namespace ICSharpCode.SharpZipLib.Zip
                 while (result == null)
                 {
                     counter++;
-                    newName = string.Format("{0}.{1}{2}", (object)original, (object)suffixSeed, (object)counter);
+                    newName = string.Format("{0}.{1}{2}", original, suffixSeed, counter);
                     if (!File.Exists(newName))
                     {
                         if (makeTempFile)
@@ -198,8 +191,7 @@ namespace ICSharpCode.SharpZipLib.Zip
                     }
                 }
             }
-            output = result;
-            return output;
+            return result;
         }
     }
 }
