@@ -27,7 +27,7 @@ namespace ZLib
 		public ObjectReceiveDelegate ObjRx; 		///<Делегат для получения событий о приеме объекта по сети
 
 		private TypeResolver typeResolver;
-		private Thread fSendThread;
+		private Thread sendThread;
 		protected SQueue InQue;
 		private SQueue delayedQueue;
 		protected AutoResetEvent _SendEvent;
@@ -170,9 +170,9 @@ namespace ZLib
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void StartSendingThreadChan()
 		{
-			fSendThread = new Thread(Channel_SendingThreadEntryPoint);
-			fSendThread.IsBackground = true;
-			fSendThread.Start();
+			sendThread = new Thread(Channel_SendingThreadEntryPoint);
+			sendThread.IsBackground = true;
+			sendThread.Start();
 		}		
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -709,45 +709,45 @@ namespace ZLib
 			// один прием может содержать часть объекта или несколько объектов подряд
 			while (true)
 			{
-			if (_RxBytes.Count < 4 && !_RxObjSizeKnown)
-			{
-				return;
-			}
-			if (!_RxObjSizeKnown)
-			{
-				var all = new byte[4];
-				for (var i = 0; i < 4; i++)
+				if (_RxBytes.Count < 4 && !_RxObjSizeKnown)
 				{
-					all[i] = _RxBytes.Dequeue();
+					return;
 				}
-				rxObjSize = BitConverter.ToInt32(all, 0);
-				_RxObjSizeKnown = true;
-			}
-			if (_RxBytes.Count < rxObjSize)
-			{
-				return;
-			}
-			for (var i = 0; i < rxObjSize; i++)
-			{
-				rxObjBytes.WriteByte(_RxBytes.Dequeue());
-			}
-			rxObjBytes.Position = 0;
-			var ser = BaseComm.CreateSerializer();
-			object ret = null;
-			try
-			{
-				ret = ser.Deserialize(rxObjBytes);
-			}
-			catch (Exception e)
-			{
-				Add_AsyncMessage(MessageLevel.Error, "Полный объём данных сформирован. Ошибка десериализации объекта - проверьте, что клиент - сервер - версии программного обеспечения к одному времени: " + e.Message);
-			}
-			_RetObj = ret as ObjContainer;
-			ObjectContainerReceived();
-			// байты следующего объекта остаются в очереди
-			rxObjSize = 0;
-			rxObjBytes = new MemoryStream();
-			_RxObjSizeKnown = false;
+				if (!_RxObjSizeKnown)
+				{
+					var all = new byte[4];
+					for (var i = 0; i < 4; i++)
+					{
+						all[i] = _RxBytes.Dequeue();
+					}
+					rxObjSize = BitConverter.ToInt32(all, 0);
+					_RxObjSizeKnown = true;
+				}
+				if (_RxBytes.Count < rxObjSize)
+				{
+					return;
+				}
+				for (var i = 0; i < rxObjSize; i++)
+				{
+					rxObjBytes.WriteByte(_RxBytes.Dequeue());
+				}
+				rxObjBytes.Position = 0;
+				var ser = BaseComm.CreateSerializer();
+				object ret = null;
+				try
+				{
+					ret = ser.Deserialize(rxObjBytes);
+				}
+				catch (Exception e)
+				{
+					Add_AsyncMessage(MessageLevel.Error, "Полный объём данных сформирован. Ошибка десериализации объекта - проверьте, что клиент - сервер - версии программного обеспечения к одному времени: " + e.Message);
+				}
+				_RetObj = ret as ObjContainer;
+				ObjectContainerReceived();
+				// байты следующего объекта остаются в очереди
+				rxObjSize = 0;
+				rxObjBytes = new MemoryStream();
+				_RxObjSizeKnown = false;
 			}
 		}
 
