@@ -240,45 +240,45 @@ namespace ZLib
 			_SendEvent.Set();
 		}
 
-    /// <summary>
-    /// Передает объект и ждет ответ. В случае, когда ответ не пришел или не распознан как таковой, возвращает null
-    /// </summary>
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public object SendSync(object obj)
-    {
-      _RespObjReceivedEvent.Reset();
-      ObjContainer el;
-      el = new ObjContainer();
-      el.Obj = obj;
-      el.ResponseRequired = true;
-      el.ClientID = _ClientID;
-      el.ToBeDelayed = IsInResponceProcessing;
+		/// <summary>
+		/// Передает объект и ждет ответ. В случае, когда ответ не пришел или не распознан как таковой, возвращает null
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public object SendSync(object obj)
+		{
+			_RespObjReceivedEvent.Reset();
+			ObjContainer el;
+			el = new ObjContainer();
+			el.Obj = obj;
+			el.ResponseRequired = true;
+			el.ClientID = _ClientID;
+			el.ToBeDelayed = IsInResponceProcessing;
 
-      if (el.ToBeDelayed)
-      {
-        delayedQueue.Enqueue(el);
-      }
-      else
-      {
-        InQue.Enqueue(el);
-      }
+			if (el.ToBeDelayed)
+			{
+				delayedQueue.Enqueue(el);
+			}
+			else
+			{
+				InQue.Enqueue(el);
+			}
 
-      _SendEvent.Set();
-      // событие взводит любой входящий объект (и keep-alive), поэтому ждём ответ
-      // именно на этот запрос - по ResponseID, пока не выйдет syncTimeout
-      var until = DateTime.Now.AddMilliseconds(syncTimeout);
-      bool res;
-      do
-      {
-        res = _RespObjReceivedEvent.WaitOne(Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds), false);
-        var resp = _RespObj;
-        if (resp != null && resp.ResponseID == el.RequestID)
-          return resp.Obj;
-      } while (res);
+			_SendEvent.Set();
+			// событие взводит любой входящий объект (и keep-alive), поэтому ждём ответ
+			// именно на этот запрос - по ResponseID, пока не выйдет syncTimeout
+			var until = DateTime.Now.AddMilliseconds(syncTimeout);
+			bool res;
+			do
+			{
+				res = _RespObjReceivedEvent.WaitOne(Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds), false);
+				var resp = _RespObj;
+				if (resp != null && resp.ResponseID == el.RequestID)
+					return resp.Obj;
+			} while (res);
 
-      Add_AsyncMessage(MessageLevel.Error, "Ответ не получен в течение заданного времени: " + syncTimeout.ToString());
-      return null;
-    }
+			Add_AsyncMessage(MessageLevel.Error, "Ответ не получен в течение заданного времени: " + syncTimeout.ToString());
+			return null;
+		}
 
 		/// <summary>
 		/// Обрабатывает результат в случае прибытия фонового keep-alive объекта
@@ -393,25 +393,25 @@ namespace ZLib
 		/// <summary>
 		/// Вызывыается в случае прибытия объекта - контейнера
 		/// </summary>
-    /// <param name="retVal">Возвращаемый данным локальным обработчиком объект или NULL, если объект не распознан</param>
+		/// <param name="retVal">Возвращаемый данным локальным обработчиком объект или NULL, если объект не распознан</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-    private bool Channel_ContainerObjectArrived(IChunkItem obj, out object retVal)
+		private bool Channel_ContainerObjectArrived(IChunkItem obj, out object retVal)
 		{
-      retVal = null;
+			retVal = null;
 			try
 			{
-        if (obj == null)
+				if (obj == null)
 				{
 					return false;
-        }
+				}
 
 				// это контейнер ??
 				var cont_node = obj as ChunkContainer;
 				if (cont_node != null)
 				{
 					// обработка семейства объектов - контейнеров :
-          retVal = fileTransfer.ProcessChunk(cont_node);
-          return true;
+					retVal = fileTransfer.ProcessChunk(cont_node);
+					return true;
 				}
 			}
 			catch (Exception e)
@@ -565,7 +565,7 @@ namespace ZLib
 
 			// C помощью рефлекшн - выполняем спец. запрос от другого клиента
 			string err;
-      var iRes = ReflectionHelper.InvokeMethod(obj, rpcObj.MethodName, rpcObj.Args, out err);
+			var iRes = ReflectionHelper.InvokeMethod(obj, rpcObj.MethodName, rpcObj.Args, out err);
 			retRpcObj.Args = rpcObj.Args;
 			retRpcObj.OutObject = iRes;
 			retRpcObj.ErrMessage = err;
