@@ -52,7 +52,7 @@ namespace ZLib {
                 try {
                     // The one-second timeout makes the loop recheck FinalizeThr even when no
                     // signal arrives.
-                    bool f= sig_.WaitOne(1000, false);
+                    sig_.WaitOne(1000, false);
                     lock(sync_Evt) {
                     // With no subscriber, items stay queued until a handler is attached; the loop
                     // then waits again instead of spinning.
